@@ -1,0 +1,68 @@
+using System;
+using static System.Buffer;
+using System.Text;
+
+namespace rensalix {
+  public class RequestMsg_19 : Msg_Head {
+    public string password;
+    public byte startIndex;
+    public byte[] dataBlock;
+    public byte parity;
+
+    public RequestMsg_19(byte address, DataArray_Request dataArray_Request)
+      : base(address, (byte)Msg_Function.WRITE_DATA_ARRAY) {
+      this.password = dataArray_Request.password;
+      this.startIndex = dataArray_Request.startIndex;
+      this.dataBlock = dataArray_Request.data;
+    }
+
+    public override byte[] GetBytes() {
+      byte[] tmpMsgBytes = new byte[512];
+      int index = BYTES_NUMBER;
+      byte[] msgBytes = Encoding.ASCII.GetBytes(password);
+      if (msgBytes.Length < 4) {
+        byte[] tmp = new byte[4];
+        BlockCopy(
+          msgBytes,
+          0,
+          tmp,
+          0,
+          msgBytes.Length
+        );
+        for (int j = msgBytes.Length; j < tmp.Length; j++) {
+          tmp[j] = (byte)Convert.ToChar("0");
+        }
+        msgBytes = tmp;
+      }
+      BlockCopy(msgBytes, 0, tmpMsgBytes, index, 4);
+      index += 4;
+      tmpMsgBytes[index++] = startIndex;
+      BlockCopy(dataBlock, 0, tmpMsgBytes, index, dataBlock.Length);
+      index += dataBlock.Length;
+      numberOfBytes = (byte)(index + 1);
+      msgBytes = base.GetBytes();
+      BlockCopy(
+        msgBytes,
+        0,
+        tmpMsgBytes,
+        0,
+        msgBytes.Length
+      );
+      int sum = 0;
+      for (int i = 0; i < numberOfBytes - 1; i++) {
+        sum += tmpMsgBytes[i];
+      }
+      parity = (byte)(sum % 256);
+      tmpMsgBytes[index] = parity;
+      msgBytes = new byte[numberOfBytes];
+      BlockCopy(
+        tmpMsgBytes,
+        0,
+        msgBytes,
+        0,
+        msgBytes.Length
+        );
+      return msgBytes;
+    }
+  }
+}
