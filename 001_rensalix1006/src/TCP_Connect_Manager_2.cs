@@ -193,7 +193,7 @@ namespace rensalix
                     try
                     {
                         RequestMsg_9 joinMsg = new RequestMsg_9(address, password);
-                        TCP_RequestMsg tcpReqFinalize = new TCP_RequestMsg(TCP_Globals.MSG_ID_SW, joinMsg.GetBytes());
+                        TCP_RequestMsg tcpReqFinalize = new TCP_RequestMsg(TCP_Msg_Head.MSG_ID_SENDANDWAIT, joinMsg.GetBytes());
 
                         this.tcpIPportManager.SendReceive(remoteKey, tcpReqFinalize.GetBytes(), Collecting_AsyncResponseCallback, null);
                         return true;
@@ -275,7 +275,7 @@ namespace rensalix
                         case enConnectActions.ESTABLISH_EXCLUSIVE_CONNECTION:
                             lastConnectState.connectList = connectList;
                             RequestMsg_9 joinMsg = new RequestMsg_9(connectList[0].address, lastConnectState.password);
-                            TCP_RequestMsg tcpReqFinalize = new TCP_RequestMsg(TCP_Globals.MSG_ID_SW, joinMsg.GetBytes());
+                            TCP_RequestMsg tcpReqFinalize = new TCP_RequestMsg(TCP_Msg_Head.MSG_ID_SENDANDWAIT, joinMsg.GetBytes());
                             this.tcpIPportManager.SendReceive(remoteKey, tcpReqFinalize.GetBytes(), Collecting_AsyncResponseCallback, null);
                             break;
 
@@ -358,7 +358,7 @@ namespace rensalix
                     }
                     break;// Wait another response event
 
-                case TCP_Globals.enResponseEvents.RESPONSE_OK:
+                case TCP_Globals.enResponseEvents.RESPONSE_COMPLETED:
                     // NOTE: The response from the remote site is messaged
                     if (asyncResult.responseData != null)
                     {
@@ -366,7 +366,7 @@ namespace rensalix
                         respMsgID = TCP_Msg_Head.GetMessageID(asyncResult.responseData);
                         switch (respMsgID)
                         {
-                            case TCP_Globals.MSG_ID_SW:
+                            case TCP_Msg_Head.MSG_ID_SENDANDWAIT:
                                 tcpRespSW = new TCP_Response_SW_IN(asyncResult.responseData);
                                 if (tcpRespSW.bytesData[6] == 9)
                                 {
@@ -387,7 +387,7 @@ namespace rensalix
                                                 break;
 
                                             case enConnectActions.ESTABLISH_EXCLUSIVE_CONNECTION:
-                                                tcpConfirmIdReq = new TCP_RequestMsg(TCP_Globals.MSG_ID_CN, lastConnectState.connectList[0].address.ToString());
+                                                tcpConfirmIdReq = new TCP_RequestMsg(TCP_Msg_Head.MSG_ID_CONNECT, lastConnectState.connectList[0].address.ToString());
                                                 this.tcpIPportManager.SendReceive(asyncResult.remoteKey, tcpConfirmIdReq.GetBytes(), Collecting_AsyncResponseCallback, null);
                                                 break;
 
@@ -400,7 +400,7 @@ namespace rensalix
                                                 break;
 
                                             case enConnectActions.FINALIZE_EXCLUSIVE_CONNECTION:
-                                                tcpConfirmIdReq = new TCP_RequestMsg(TCP_Globals.MSG_ID_CN, lastConnectState.address.ToString());
+                                                tcpConfirmIdReq = new TCP_RequestMsg(TCP_Msg_Head.MSG_ID_CONNECT, lastConnectState.address.ToString());
                                                 this.tcpIPportManager.SendReceive(asyncResult.remoteKey, tcpConfirmIdReq.GetBytes(), Collecting_AsyncResponseCallback, null);
                                                 break;
                                         }
@@ -430,7 +430,7 @@ namespace rensalix
                                     }
                                 }
                                 break;
-                            case TCP_Globals.MSG_ID_CN:
+                            case TCP_Msg_Head.MSG_ID_CONNECT:
                                 switch (lastConnectState.connectAction)
                                 {
                                     case enConnectActions.ESTABLISH_EXCLUSIVE_CONNECTION:
@@ -449,7 +449,7 @@ namespace rensalix
                                 }
                                 this.RemoveConnectStateByKey(asyncResult.remoteKey);
                                 break;
-                            case TCP_Globals.MSG_ID_ER:
+                            case TCP_Msg_Head.MSG_ID_ERROR:
                                 tcpRespServer = new TCP_ResponseMsg(asyncResult.responseData);
                                 tcpAnswer = tcpRespServer.stringData;
                                 tcpAnswer = tcpAnswer.Replace("\n", " ");

@@ -32,7 +32,7 @@ namespace rensalix
 
         public ResponseModuleMsg_4(byte[] messageBytes)
         {
-            if (messageBytes[ModuleMsg_Head.indexOfFunction] == 4)
+            if (messageBytes[ModuleMsg_Head.FUNCTION_PLACE] == 4)
            {
                Load(messageBytes);
 
@@ -171,7 +171,7 @@ namespace rensalix
 
         public ResponseModuleMsg_12(byte[] messageBytes)
         {
-            if (messageBytes[ModuleMsg_Head.indexOfFunction] == 12)
+            if (messageBytes[ModuleMsg_Head.FUNCTION_PLACE] == 12)
             {
                 Load(messageBytes);
 
@@ -245,7 +245,7 @@ namespace rensalix
 
         public ExtraInformation(byte[] messageBytes)
         {
-            if (messageBytes[ModuleMsg_Head.indexOfFunction] == 18)
+            if (messageBytes[ModuleMsg_Head.FUNCTION_PLACE] == 18)
             {
 				int indexOfData = 7;
 				
@@ -306,7 +306,7 @@ namespace rensalix
 
         public ResponseModuleMsg_18(byte[] messageBytes)
         {
-            if (messageBytes[ModuleMsg_Head.indexOfFunction] == 18)
+            if (messageBytes[ModuleMsg_Head.FUNCTION_PLACE] == 18)
             {
                 Load(messageBytes);
 

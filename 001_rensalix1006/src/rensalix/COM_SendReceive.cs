@@ -299,7 +299,7 @@ namespace rensalix
             }
 
             /*============================================================*/
-            if (responseEvent == COM_Globals.enResponseEvent.RESPONSE_RECEIVED) {
+            if (responseEvent == COM_Globals.enResponseEvent.RESPONSE_COMPLETED) {
                 if (responseData != null) {
 
                     byte responseFunction = responseData [6];
@@ -502,7 +502,7 @@ namespace rensalix
             }
 
             /*============================================================*/
-            if (responseEvent == COM_Globals.enResponseEvent.RESPONSE_RECEIVED) {
+            if (responseEvent == COM_Globals.enResponseEvent.RESPONSE_COMPLETED) {
                 if (responseData != null) {
 
                     byte responseFunction = responseData [6];

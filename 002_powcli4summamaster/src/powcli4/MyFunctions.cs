@@ -128,10 +128,10 @@ namespace powcli
           string fileDir              = string.Empty;
           string fileNameWithoutDir   = string.Empty;
 
-          if (fileName.Contains(Convert.ToChar("\\"))) // full path name
+          if (fileName.Contains(System.IO.Path.DirectorySeparatorChar)) // full path name
           {
               // check existence of directory
-              backslash = fileName.LastIndexOf(Convert.ToChar("\\"));
+              backslash = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
               if (backslash > 0)        { fileDir = fileName.Substring(0, backslash); }
               fileNameWithoutDir = fileName.Substring(backslash + 1);
 

@@ -78,7 +78,7 @@ namespace powcli
           else
           {
               _allSitesList[siteKey] = 0;
-              _allSites[0] = new TCPsite(remoteEP, enRemoteTypes.IP_Client, string.Empty, string.Empty, password, connectStatus, connectingInfo);
+              _allSites[0] = new TCPsite(remoteEP, enRemoteTypes.SINGLE_SITE, string.Empty, string.Empty, password, connectStatus, connectingInfo);
           }
       }
       public byte GetAddress(string siteKey)

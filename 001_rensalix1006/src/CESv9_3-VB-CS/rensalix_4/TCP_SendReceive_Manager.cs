@@ -132,7 +132,7 @@ namespace rensalix
 
             switch (asyncResult.responseEvent)
             {
-                case TCP_Globals.enResponseEvents.RESPONSE_DATA:
+                case TCP_Globals.enResponseEvents.RESPONSE_COMPLETED:
                     if (asyncResult.responseData != null)
                     {
                         string messageID = TCP_Msg_Head.GetMessageID(asyncResult.responseData);
@@ -281,7 +281,7 @@ namespace rensalix
 
             switch (asyncResult.responseEvent)
             {
-                case TCP_Globals.enResponseEvents.RESPONSE_DATA:
+                case TCP_Globals.enResponseEvents.RESPONSE_COMPLETED:
                     if (asyncResult.responseData != null)
                     {
                         string messageID = TCP_Msg_Head.GetMessageID(asyncResult.responseData);

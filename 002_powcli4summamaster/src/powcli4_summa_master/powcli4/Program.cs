@@ -115,6 +115,7 @@ namespace powcli
                 //
                 myLibTimer = new LibTimer();
                 tcpSites = new TCP_Sites(1, myLibTimer);
+                tcpSites.tcpIPportManager.SetResponseDelay(TCPresponseDelay);
                 myLibTimer.OnInterval1sExpired += myLibTimer_OnInterval1sExpired;
                 //
                 ipep = argv[0].Split(Convert.ToChar("="));

@@ -17,7 +17,7 @@ namespace powcli
             try {
             //
                 appStartupPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                myLibName = appStartupPath + "\\rensalix_4.dll";
+                myLibName = Path.Combine(appStartupPath, "rensalix_4.dll");
                 if (File.Exists(myLibName)) {
                     return Program.Main1(args);
                 }

@@ -579,7 +579,7 @@ namespace rensalix
         }
     }
 
-    public class TCPpcu : PCU
+    public class TCPpcu : SiteData
     {//THIS COMMUNICATES WITH A PCU VIA TCP/IP
 
         //////////////////////

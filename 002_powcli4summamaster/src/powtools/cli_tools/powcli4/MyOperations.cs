@@ -43,7 +43,7 @@ namespace powcli
             Program.generalStatus = Program.enGeneralStatus.UNDEFINED;
             switch (connectionResult)
             {
-                case TCP_Connect_Manager.enConnectionResults.connectSuccessful:
+                case TCP_Connect_Manager.enConnectionResults.ESTABLISH_EXCLUSIVE_CONNECTION_COMPLETE:
                     this.currSiteKey = remoteKey;
                     this.currConnectList = connectList;
                     if (!Program.suppressProgressReport)
@@ -74,7 +74,7 @@ namespace powcli
                     this.operationInProgress = false;
                     return;
 
-                case TCP_Connect_Manager.enConnectionResults.invalidPassword:
+                case TCP_Connect_Manager.enConnectionResults.INVALID_PASSWORD:
                     if (!Program.suppressProgressReport)
                     {
                         Console.WriteLine("\r\nError 13: Invalid password");
@@ -87,7 +87,7 @@ namespace powcli
                     this.operationInProgress = false;
                     return;
 
-                case TCP_Connect_Manager.enConnectionResults.noExclusiveConnection:
+                case TCP_Connect_Manager.enConnectionResults.COULD_NOT_ESTABLISH_EXCLUSIVE_CONNECTION:
                     if (!Program.suppressProgressReport)
                     {
                         if (errorReport != string.Empty)
@@ -108,7 +108,7 @@ namespace powcli
                     this.operationInProgress = false;
                     return;
 
-                case TCP_Connect_Manager.enConnectionResults.noResponse:
+                case TCP_Connect_Manager.enConnectionResults.ASYNC_RESPONSE_ERROR:
                     if (!Program.suppressProgressReport)
                     {
                         if (errorReport != string.Empty)
@@ -153,7 +153,7 @@ namespace powcli
                             Program.generalStatus = Program.enGeneralStatus.OPENING_TCP_CONNECTION;
                             this.connectStep = enConnectSteps.OPENING_TCP_CONNECTION;
                             Socket socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                            manager.ConnectRemote(remoteEP, this.connectPassword, TCP_Connect_Manager.enConnectActions.startExclusiveConnection, new TCP_Connect_Manager.RemoteConnectionDelegate(this.ConnectionResult_Callback), socket1);
+                            manager.ConnectRemote(remoteEP, this.connectPassword, TCP_Connect_Manager.enConnectActions.ESTABLISH_EXCLUSIVE_CONNECTION, new TCP_Connect_Manager.RemoteConnectionDelegate(this.ConnectionResult_Callback), socket1);
                         }
                         catch (SocketException)
                         {
@@ -168,7 +168,7 @@ namespace powcli
 
                     case enConnectSteps.CONNECTION_ESTABLISHED:
                         manager = null;
-                        this.tcpSites.AddSite(this.currSiteKey, this.connectRemoteEP, this.connectPassword, enConnectStatus.exclusiveConnect, this.currConnectList[0]);
+                        this.tcpSites.AddSite(this.currSiteKey, this.connectRemoteEP, this.connectPassword, enConnectStatus.CONNECTED, this.currConnectList[0]);
                         if (!Program.suppressProgressReport)
                         {
                             Console.Write("Collecting remote site info data ");
@@ -218,7 +218,7 @@ namespace powcli
         {
             switch (responseState.responseEvent)
             {
-                case TCP_Globals.enResponseEvents.response:
+                case TCP_Globals.enResponseEvents.RESPONSE_COMPLETED:
                     switch (this.currentOperation)
                     {
                         case enCurrentOperation.CONNECT_SITE:
@@ -228,7 +228,7 @@ namespace powcli
                                 case "SW":
                                     switch (responseState.responseType)
                                     {
-                                        case enResponseTypes.systemInformation:
+                                        case enResponseTypes.SYSTEM_INFORMATION:
                                         {
                                             PSS_SystemInformation data = (PSS_SystemInformation) responseState.responseData;
                                             ((SiteData) this.tcpSites.site(this.currSiteKey)).systemInfo.RefreshSystemInfo(data);
@@ -236,7 +236,7 @@ namespace powcli
                                             {
                                                 Console.WriteLine("\r\nCollecting remote site info data complete");
                                             }
-                                            if (((Site) this.tcpSites.site(this.currSiteKey)).generalSystemType == enGeneralSystemTypes.ctrlSetup)
+                                            if (((Site) this.tcpSites.site(this.currSiteKey)).generalSystemType == enGeneralSystemTypes.NORMAL)
                                             {
                                                 this.connectStep = enConnectSteps.DATA_COMPLETE;
                                             }
@@ -268,7 +268,7 @@ namespace powcli
                             break;
 
                         case enCurrentOperation.GET_DATA_ARRAY:
-                            if ((responseState.messageID == "SW") && (responseState.responseType == enResponseTypes.dataArray))
+                            if ((responseState.messageID == "SW") && (responseState.responseType == enResponseTypes.DATA_ARRAY_RESPONSE))
                             {
                                 Program.generalStatus = Program.enGeneralStatus.UNDEFINED;
                                 try
@@ -313,7 +313,7 @@ namespace powcli
                             return;
 
                         case enCurrentOperation.TRANSMIT_DATA_ARRAY:
-                            if ((responseState.messageID == "SW") && (responseState.responseType == enResponseTypes.dataArrayTransmitted))
+                            if ((responseState.messageID == "SW") && (responseState.responseType == enResponseTypes.DATA_ARRAY_UPDATED))
                             {
                                 byte startIndex = ((DataArray_Request) responseState.requestState.loadData).startIndex;
                                 Program.generalStatus = Program.enGeneralStatus.UNDEFINED;
@@ -339,7 +339,7 @@ namespace powcli
                     }
                     break;
 
-                case TCP_Globals.enResponseEvents.timeout:
+                case TCP_Globals.enResponseEvents.RESPONSE_DELAY:
                     break;
 
                 default:

@@ -1,0 +1,6 @@
+namespace rensalix
+{
+    public class AlarmData
+    {
+    }
+}
