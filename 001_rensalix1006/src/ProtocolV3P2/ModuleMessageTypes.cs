@@ -39,7 +39,7 @@ namespace rensalix
                int indexOfData = 7;
 
                this.data = new Setpoints_Current(messageBytes);
-               indexOfData += 1 + 1 + 4 + 4 + 4 + 4 + 1 + 1 + 4 + 1 + 4;  // Setpoints_Current contains 19 bytes.
+               indexOfData += Setpoints_Current.dataLength;  // Setpoints_Current contains 19 bytes.
 
                this.parity = messageBytes[indexOfData];
             }

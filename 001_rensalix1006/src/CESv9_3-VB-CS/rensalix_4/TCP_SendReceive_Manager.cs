@@ -200,6 +200,7 @@ namespace rensalix
 
                             case "CN":
                             case "DC":
+                            case "AA":
                                 if ((requestState != null) && (requestState.DataCollection_Callback != null))
                                 {
                                     requestState.DataCollection_Callback(new ResponseState(asyncResult.remoteKey, asyncResult.responseEvent, messageID, requestState), string.Empty);
