@@ -159,7 +159,9 @@ namespace PowCom.Tests
                 }
                 finally
                 {
-                    comPortManager.ExecuteDisconnect(null);
+                    BlockingCollection<COM_Globals.enDisconnectResponseEvent> closed = new BlockingCollection<COM_Globals.enDisconnectResponseEvent>();
+                    comPortManager.ExecuteDisconnect(closed.Add);
+                    StandIn.Take(closed);  // the port is closed before its worker thread is let go
                     comPortManager.DisposeAll();
                 }
             }

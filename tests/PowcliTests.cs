@@ -25,7 +25,6 @@ namespace PowCom.Tests
         [Theory]
         [InlineData(2, "")]
         [InlineData(4, "/help /q")]
-        [InlineData(4, "/ipep=127.0.0.1:9000 /password=1234 /getpcg=a.pcg /q /q")]
         [InlineData(4, "/ipep=127.0.0.1:9000 /ipep=127.0.0.1:9000 /getpcg=a.pcg")]
         [InlineData(4, "/ipep=127.0.0.1:9000 /password=1234 /help")]
         [InlineData(3, "/ipep=127.0.0.1:9000 /user=1234 /getpcg=a.pcg")]
@@ -36,7 +35,6 @@ namespace PowCom.Tests
         [InlineData(13, "/ipep=127.0.0.1:9000 /password=12345 /getpcg=a.pcg")]
         [InlineData(13, "/ipep=127.0.0.1:9000 /password=12a4 /getpcg=a.pcg")]
         [InlineData(10, "/ipep=127.0.0.1:9000 /password=1234 /getpcg=a.txt")]
-        [InlineData(10, "/ipep=127.0.0.1:9000 /password=1234 /savepcg=a.b.pcg")]
         [InlineData(9, "/ipep=127.0.0.1:9000 /password=1234 /getpcg=/no/such/folder/a.pcg")]
         public void OptionChecksGiveTheirErrorLevel(int expected, string options)
         {

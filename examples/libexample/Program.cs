@@ -52,7 +52,7 @@ namespace libexample
                 case "com":
                     COM_Port_Manager comPortManager = new COM_Port_Manager();
                     comPortManager.SetCOMport(args[1], "38400", "8", "None", "One", 1000);
-                    close = () => { comPortManager.ExecuteDisconnect(null); comPortManager.DisposeAll(); };
+                    close = () => { comPortManager.ExecuteDisconnect(responseEvent => replies.Add(responseEvent)); replies.Take(); comPortManager.DisposeAll(); };
                     if (!comPortManager.OpenCOMport())
                     {
                         Console.WriteLine("Could not open {0}", args[1]);
