@@ -77,7 +77,7 @@ namespace PowCom.Tests
 
                 var (errorLevel, output) = StandIn.Powcli("/ipep=127.0.0.1:9000", "/password=1234", "/savepcg=" + changed, "/q");
                 Assert.Equal(0, errorLevel);
-                Assert.Equal("Processing \r\nOperation complete", output.Trim());
+                Assert.Matches(@"^Processing [.=>]*\r\nOperation complete$", output.Trim());  // progress marks only
 
                 Assert.Equal(0, StandIn.Powcli("/ipep=127.0.0.1:9000", "/password=1234", "/getpcg=" + again).errorLevel);
                 string[] read = File.ReadAllLines(again);
