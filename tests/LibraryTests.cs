@@ -79,6 +79,11 @@ namespace PowCom.Tests
                     Assert.Equal("AA", StandIn.Take(replies).messageID);
                     manager.DisconnectRemoteSite(remoteKey, collect);
                     Assert.Equal("DC", StandIn.Take(replies).messageID);
+
+                    // a send-alarms message with no alarm records
+                    byte[] noAlarms = new TCP_RequestMsg("SA", "0^").GetBytes();
+                    Assert.Empty(new TCP_ResponseMsg_Complex(noAlarms).sendAlarmsInfoList);
+                    Assert.Empty(new TCP_Response_SA(noAlarms).sendAlarmsInfoList);
                 }
             }
             finally

@@ -85,6 +85,7 @@ namespace rensalix
         private TCP_IP_Port_Manager tcpIPportManager;
         private ConnectingState[] allConnectingStates;
         private SortedList<string, int> allConnectingStatesList;
+        private readonly object connectingStatesLock = new object();
 
         public TCP_Connect_Manager(TCP_IP_Port_Manager tcpIPportManager)
         {
@@ -95,31 +96,37 @@ namespace rensalix
 
         private bool SaveNewConnectState(string remoteKey, ConnectingState connectState)
         {// Save connect state
-            int freeStateIdx = -1;
-            for (int idx = 0; idx < CONNECT_STATE_NUMBER_LIMIT; idx++)
+            lock (connectingStatesLock)
             {
-                if (allConnectingStates[idx] == null)
+                int freeStateIdx = -1;
+                for (int idx = 0; idx < CONNECT_STATE_NUMBER_LIMIT; idx++)
                 {
-                    freeStateIdx = idx;
-                    break;
+                    if (allConnectingStates[idx] == null)
+                    {
+                        freeStateIdx = idx;
+                        break;
+                    }
                 }
+                if (freeStateIdx >= 0)
+                {// save the new connect state
+                    this.allConnectingStates[freeStateIdx] = connectState;
+                    this.allConnectingStatesList[remoteKey] = freeStateIdx;
+                    return true;
+                }
+                return false;
             }
-            if (freeStateIdx >= 0)
-            {// save the new connect state
-                this.allConnectingStates[freeStateIdx] = connectState;
-                this.allConnectingStatesList[remoteKey] = freeStateIdx;
-                return true;
-            }
-            return false;
         }
 
         private void RemoveConnectStateByKey(string remoteKey)
         {
-            if (this.allConnectingStatesList.ContainsKey(remoteKey))
-            {// remove the state
-                int stateIdx = this.allConnectingStatesList[remoteKey];
-                this.allConnectingStatesList.Remove(remoteKey);
-                this.allConnectingStates[stateIdx] = null;
+            lock (connectingStatesLock)
+            {
+                if (this.allConnectingStatesList.ContainsKey(remoteKey))
+                {// remove the state
+                    int stateIdx = this.allConnectingStatesList[remoteKey];
+                    this.allConnectingStatesList.Remove(remoteKey);
+                    this.allConnectingStates[stateIdx] = null;
+                }
             }
         }
 
@@ -224,7 +231,9 @@ namespace rensalix
             }
 
             // NOTE: There is one connect state minimum and 'remoteKey' must exist
-            ConnectingState lastConnectState = this.allConnectingStates[this.allConnectingStatesList[remoteKey]];
+            ConnectingState lastConnectState;
+            lock (connectingStatesLock)
+                lastConnectState = this.allConnectingStates[this.allConnectingStatesList[remoteKey]];
 
             try
             {
@@ -264,7 +273,9 @@ namespace rensalix
         {
             string errorReport = string.Empty;
             // NOTE: There is one connect state minimum and 'remoteKey' must exist
-            ConnectingState lastConnectState = this.allConnectingStates[this.allConnectingStatesList[remoteKey]];
+            ConnectingState lastConnectState;
+            lock (connectingStatesLock)
+                lastConnectState = this.allConnectingStates[this.allConnectingStatesList[remoteKey]];
 
             switch (connectResponseEvent)
             {
@@ -326,7 +337,9 @@ namespace rensalix
         private void Collecting_AsyncResponseCallback(TCPasyncResult asyncResult)
         {
             // NOTE: There is one connect state minimum and 'remoteKey' must exist
-            ConnectingState lastConnectState = this.allConnectingStates[this.allConnectingStatesList[asyncResult.remoteKey]];
+            ConnectingState lastConnectState;
+            lock (connectingStatesLock)
+                lastConnectState = this.allConnectingStates[this.allConnectingStatesList[asyncResult.remoteKey]];
 
             string respMsgID;
             TCP_Response_SW_IN tcpRespSW;

@@ -74,11 +74,15 @@ namespace rensalix
         private TCPinputSendRequest[] inputSendRequestBuffer;
         // List of indexes of input send request in the input send request buffer
         private List<int> inputSendRequestIndexesList;
+        // Lock of inputSendRequestIndexesList and inputSendRequestBuffer
+        private readonly object inputSendRequestLock = new object();
         // clientManagement_All is the array of client management structures.
         private TCPclientManagement[] clientManagement_All;
         // clientList contains keys (the unique combinations remote IP addresses and remote ports)
         // and indexes of the clients connected to the server.
         private SortedList<string, int> clientList;
+        // Lock of clientList and clientManagement_All
+        private readonly object clientListLock = new object();
 
         byte cntDebugWr;
 
@@ -178,18 +182,21 @@ namespace rensalix
             inputSendRequestIndexesList = null;
 
             // Discard clientManagement_All
-            if (clientList.Count > 0)
+            lock (clientListLock)
             {
-                IList<int> indexes = clientList.Values;
-                foreach (int index in indexes)
+                if (clientList.Count > 0)
                 {
-                    clientManagement_All[index].DisposeComponents();
-                    clientManagement_All[index] = null;
+                    IList<int> indexes = clientList.Values;
+                    foreach (int index in indexes)
+                    {
+                        clientManagement_All[index].DisposeComponents();
+                        clientManagement_All[index] = null;
+                    }
+                    clientList.Clear();
                 }
-                clientList.Clear();
+                clientManagement_All = null;
+                clientList = null;
             }
-            clientManagement_All = null;
-            clientList = null;
         }
         #endregion
 
@@ -200,65 +207,68 @@ namespace rensalix
             myTimer_OnInterval250msExpired_InProgress = true;
 
             // Verify response delay
-            if ((clientList != null) && (clientList.Count > 0))
+            lock (clientListLock)
             {
-                IList<int> klientList_indexes = clientList.Values;
-                List<int> tmp = new List<int>();
-                tmp.AddRange(klientList_indexes);
-
-                int cntResponseDelayDetected = 0;
-                foreach (int kpl in tmp)
+                if ((clientList != null) && (clientList.Count > 0))
                 {
-                    if (cntResponseDelayDetected < 10)
+                    IList<int> klientList_indexes = clientList.Values;
+                    List<int> tmp = new List<int>();
+                    tmp.AddRange(klientList_indexes);
+
+                    int cntResponseDelayDetected = 0;
+                    foreach (int kpl in tmp)
                     {
-                        TCPclientManagement klient = clientManagement_All[kpl];
-                        if ((klient != null) && klient.client.Connected && (klient.sendRequest != null))
+                        if (cntResponseDelayDetected < 10)
                         {
-                            if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
-                                (klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
+                            TCPclientManagement klient = clientManagement_All[kpl];
+                            if ((klient != null) && klient.client.Connected && (klient.sendRequest != null))
                             {
-                                klient.cntResponseDalay++;
-                                if (klient.cntResponseDalay >= responseDalay_Limit)
+                                if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
+                                    (klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
                                 {
-                                    klient.cntResponseDalay = 0;
-                                    klient.cntRetry++;
-                                    if (klient.cntRetry <= this.cntResendAttempts_Limit)
+                                    klient.cntResponseDalay++;
+                                    if (klient.cntResponseDalay >= responseDalay_Limit)
                                     {
-                                        // The event response delay detected
-                                        if (klient.sendRequest.AsyncResponse_Callback != null)
-                                            klient.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_DELAY, null, 0, klient.remoteKey, klient.sendRequest.state));
-                                        if (this.OnDebugEventEvent != null)
-                                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_DELAY_DETECTED, null, klient.remoteKey);
-                                        // Discard incomplete message if any
-                                        DiscardIncompleteMessage(kpl);
-                                        // Start again to write
-                                        klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
-                                        SendRequest_Async(kpl);
-                                        cntResponseDelayDetected++;
-                                    }
-                                    else  // No response received
-                                    {
-                                        // The event no response
-                                        if (klient.sendRequest.AsyncResponse_Callback != null)
-                                            klient.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.NO_RESPONSE, null, 0, klient.remoteKey, klient.sendRequest.state));
-                                        if (this.OnDebugEventEvent != null)
-                                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REMOTE_NOT_RESPONDING, null, klient.remoteKey);
-
-                                        if (klient != null)
+                                        klient.cntResponseDalay = 0;
+                                        klient.cntRetry++;
+                                        if (klient.cntRetry <= this.cntResendAttempts_Limit)
                                         {
-                                            // Relaese memory after a response
-                                            klient.ResetSendRequest();
-                                            klient.ResetRecMessage();
-                                            klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                                            // The event response delay detected
+                                            if (klient.sendRequest.AsyncResponse_Callback != null)
+                                                klient.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_DELAY, null, 0, klient.remoteKey, klient.sendRequest.state));
+                                            if (this.OnDebugEventEvent != null)
+                                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_DELAY_DETECTED, null, klient.remoteKey);
+                                            // Discard incomplete message if any
+                                            DiscardIncompleteMessage(kpl);
+                                            // Start again to write
+                                            klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
+                                            SendRequest_Async(kpl);
+                                            cntResponseDelayDetected++;
                                         }
-                                    }// else
+                                        else  // No response received
+                                        {
+                                            // The event no response
+                                            if (klient.sendRequest.AsyncResponse_Callback != null)
+                                                klient.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.NO_RESPONSE, null, 0, klient.remoteKey, klient.sendRequest.state));
+                                            if (this.OnDebugEventEvent != null)
+                                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REMOTE_NOT_RESPONDING, null, klient.remoteKey);
 
-                                }// if (klient.cntResponseDalay >= responseDalay_Limit)
-                            }// if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
-                        }// if ((klient != null) && klient.client.Connected && (klient.sendRequest != null))
-                    }// if (cntResponseDelayDetected < 10)
-                }// foreach (int kpl in tmp)
-            }// if ((clientList != null) && (clientList.Count > 0))
+                                            if (klient != null)
+                                            {
+                                                // Relaese memory after a response
+                                                klient.ResetSendRequest();
+                                                klient.ResetRecMessage();
+                                                klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                                            }
+                                        }// else
+
+                                    }// if (klient.cntResponseDalay >= responseDalay_Limit)
+                                }// if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
+                            }// if ((klient != null) && klient.client.Connected && (klient.sendRequest != null))
+                        }// if (cntResponseDelayDetected < 10)
+                    }// foreach (int kpl in tmp)
+                }// if ((clientList != null) && (clientList.Count > 0))
+            }
             myTimer_OnInterval250msExpired_InProgress = false;
         }
 
@@ -270,34 +280,37 @@ namespace rensalix
             myTimer_OnInterval1sExpired_InProgress = true;
 
             // Verify inactivity
-            if ((clientList != null) && (clientList.Count > 0))
+            lock (clientListLock)
             {
-                IList<int> klientList_indexes = clientList.Values;
-                List<int> tmp = new List<int>();
-                tmp.AddRange(klientList_indexes);
-
-                int cntInactivityDetected = 0;
-                foreach (int kePe in tmp)
+                if ((clientList != null) && (clientList.Count > 0))
                 {
-                    if (cntInactivityDetected < 20)
+                    IList<int> klientList_indexes = clientList.Values;
+                    List<int> tmp = new List<int>();
+                    tmp.AddRange(klientList_indexes);
+
+                    int cntInactivityDetected = 0;
+                    foreach (int kePe in tmp)
                     {
-                        TCPclientManagement kliente = clientManagement_All[kePe];
-                        if ((kliente != null) && kliente.client.Connected && (kliente.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
+                        if (cntInactivityDetected < 20)
                         {
-                            if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE)
+                            TCPclientManagement kliente = clientManagement_All[kePe];
+                            if ((kliente != null) && kliente.client.Connected && (kliente.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
                             {
-                                kliente.cntInactivity++;
-                                if (kliente.cntInactivity >= inactivityInterval_Limit)
+                                if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE)
+                                {
+                                    kliente.cntInactivity++;
+                                    if (kliente.cntInactivity >= inactivityInterval_Limit)
+                                    {
+                                        kliente.cntInactivity = 0;
+                                        if (this.OnClientInactivityNotificationEvent != null)
+                                            this.OnClientInactivityNotificationEvent(kliente.remoteKey);
+                                        cntInactivityDetected++;
+                                    }
+                                }
+                                else
                                 {
                                     kliente.cntInactivity = 0;
-                                    if (this.OnClientInactivityNotificationEvent != null)
-                                        this.OnClientInactivityNotificationEvent(kliente.remoteKey);
-                                    cntInactivityDetected++;
                                 }
-                            }
-                            else
-                            {
-                                kliente.cntInactivity = 0;
                             }
                         }
                     }
@@ -318,39 +331,51 @@ namespace rensalix
 
         public bool ContainsClient(string remoteKey)
         {
-            if ((remoteKey != null) && (clientList.ContainsKey(remoteKey)))
-                return true;
-            else
-                return false;
-        }
-        public bool IsConnected(string remoteKey)
-        {
-            if ((remoteKey != null) && clientList.ContainsKey(remoteKey))
+            lock (clientListLock)
             {
-                if ((clientManagement_All[clientList[remoteKey]] != null) &&
-                    (clientManagement_All[clientList[remoteKey]].client != null) &&
-                    (clientManagement_All[clientList[remoteKey]].client.Connected))
+                if ((remoteKey != null) && (clientList != null) && (clientList.ContainsKey(remoteKey)))
                     return true;
                 else
                     return false;
             }
-            else
-                return false;
+        }
+        public bool IsConnected(string remoteKey)
+        {
+            lock (clientListLock)
+            {
+                if ((remoteKey != null) && (clientList != null) && clientList.ContainsKey(remoteKey))
+                {
+                    if ((clientManagement_All[clientList[remoteKey]] != null) &&
+                        (clientManagement_All[clientList[remoteKey]].client != null) &&
+                        (clientManagement_All[clientList[remoteKey]].client.Connected))
+                        return true;
+                    else
+                        return false;
+                }
+                else
+                    return false;
+            }
         }
 
         private int GetClientManagementIndex(string remoteKey)
         {
-            if ((remoteKey != null) && clientList.ContainsKey(remoteKey))
-                return clientList[remoteKey];
-            else
-                return -1;
+            lock (clientListLock)
+            {
+                if ((remoteKey != null) && (clientList != null) && clientList.ContainsKey(remoteKey))
+                    return clientList[remoteKey];
+                else
+                    return -1;
+            }
         }
         private TCPclientManagement GetClientManagement(string remoteKey)
         {
-            if ((remoteKey != null) && clientList.ContainsKey(remoteKey))
-                return clientManagement_All[clientList[remoteKey]];
-            else
-                return null;
+            lock (clientListLock)
+            {
+                if ((remoteKey != null) && (clientList != null) && clientList.ContainsKey(remoteKey))
+                    return clientManagement_All[clientList[remoteKey]];
+                else
+                    return null;
+            }
         }
 
         public delegate void GetConnectListCallbackDelegate(string remoteKey, List<TCP_Response_CL.s_TCP_ConnectInfo> connectList, TCP_Globals.enConnectResponseEvents connectResponseEvent, int errorCode);
@@ -369,56 +394,59 @@ namespace rensalix
                 return;
             }
 
-            // Verify if klient exists
-            if (clientList.ContainsKey(remoteKey))
+            lock (clientListLock)
             {
-                // The event remote client already connected type response
-                GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.ALREADY_CONTAINS_REMOTE_CLIENT, 0);
-                return;
-            }
-
-            // Verify if klienteList limit is reached
-            int clientIndex = -1;
-            for (int i = 0; i < clientManagement_All.Length; i++)
-            {
-                if (clientManagement_All[i] == null)
+                // Verify if klient exists
+                if (clientList.ContainsKey(remoteKey))
                 {
-                    clientIndex = i;
-                    break;
-                }
-            }
-
-            if (clientIndex != -1)
-            {
-                clientList[remoteKey] = clientIndex;
-                TCPsendRequest sendRequest = new TCPsendRequest(GetConnectList_Callback);
-                TCPclientManagement klient = new TCPclientManagement(remoteKey, client, sendRequest);
-                clientManagement_All[clientIndex] = klient;
-                // Send debug message
-                if (this.OnDebugEventEvent != null)
-                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CONNECTED, null, remoteKey);
-
-                // Start async receive
-                klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
-                klient.beginReceiveActive = true;
-                try
-                {
-                    klient.client.BeginReceive(klient.recPacket, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData_End), klient.remoteKey);
-                }
-                catch (SocketException se)
-                {
-                    if (klient.sendRequest.GetConnectList_Callback != null)
-                        klient.sendRequest.GetConnectList_Callback(klient.remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
-                    RemoveClient(remoteKey);
-                    if (this.OnSocketExceptionNotificationEvent != null)
-                        this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
+                    // The event remote client already connected type response
+                    GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.ALREADY_CONTAINS_REMOTE_CLIENT, 0);
                     return;
                 }
-            }
-            else
-            {
-                // The event connections list full type response
-                GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.CLIENT_LIST_FULL, 0);
+
+                // Verify if klienteList limit is reached
+                int clientIndex = -1;
+                for (int i = 0; i < clientManagement_All.Length; i++)
+                {
+                    if (clientManagement_All[i] == null)
+                    {
+                        clientIndex = i;
+                        break;
+                    }
+                }
+
+                if (clientIndex != -1)
+                {
+                    clientList[remoteKey] = clientIndex;
+                    TCPsendRequest sendRequest = new TCPsendRequest(GetConnectList_Callback);
+                    TCPclientManagement klient = new TCPclientManagement(remoteKey, client, sendRequest);
+                    clientManagement_All[clientIndex] = klient;
+                    // Send debug message
+                    if (this.OnDebugEventEvent != null)
+                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CONNECTED, null, remoteKey);
+
+                    // Start async receive
+                    klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
+                    klient.beginReceiveActive = true;
+                    try
+                    {
+                        klient.client.BeginReceive(klient.recPacket, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData_End), klient.remoteKey);
+                    }
+                    catch (SocketException se)
+                    {
+                        if (klient.sendRequest.GetConnectList_Callback != null)
+                            klient.sendRequest.GetConnectList_Callback(klient.remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
+                        RemoveClient(remoteKey);
+                        if (this.OnSocketExceptionNotificationEvent != null)
+                            this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
+                        return;
+                    }
+                }
+                else
+                {
+                    // The event connections list full type response
+                    GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.CLIENT_LIST_FULL, 0);
+                }
             }
         }
 
@@ -461,54 +489,60 @@ namespace rensalix
                 return;
             }
 
-            // Verify if klient exists
-            int klientIndex = GetClientManagementIndex(remoteKey);
-            if (klientIndex != -1)
+            lock (clientListLock)
             {
-                TCPclientManagement kliente = GetClientManagement(remoteKey);
-                ResetClientManagementToStartPoint(client, klientIndex);
-                // Send debug message
-                if (this.OnDebugEventEvent != null)
-                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CONNECTED, null, remoteKey);
-
-                kliente.sendRequest = new TCPsendRequest(GetConnectList_Callback);
-                kliente.remoteStatus = TCPclientManagement.enRemoteStatus.CONNECTING;
-                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
-                // Start async receive
-                kliente.beginReceiveActive = true;
-
-                try
+                // Verify if klient exists
+                int klientIndex = GetClientManagementIndex(remoteKey);
+                if (klientIndex != -1)
                 {
-                    kliente.client.BeginReceive(kliente.recPacket, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData_End), kliente.remoteKey);
+                    TCPclientManagement kliente = GetClientManagement(remoteKey);
+                    ResetClientManagementToStartPoint(client, klientIndex);
+                    // Send debug message
+                    if (this.OnDebugEventEvent != null)
+                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CONNECTED, null, remoteKey);
+
+                    kliente.sendRequest = new TCPsendRequest(GetConnectList_Callback);
+                    kliente.remoteStatus = TCPclientManagement.enRemoteStatus.CONNECTING;
+                    kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
+                    // Start async receive
+                    kliente.beginReceiveActive = true;
+
+                    try
+                    {
+                        kliente.client.BeginReceive(kliente.recPacket, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData_End), kliente.remoteKey);
+                    }
+                    catch (SocketException se)
+                    {
+                        if (kliente.sendRequest.GetConnectList_Callback != null)
+                            kliente.sendRequest.GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
+                        RemoveClient(remoteKey);
+                        if (this.OnSocketExceptionNotificationEvent != null)
+                            this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
+                        return;
+                    }
                 }
-                catch (SocketException se)
+                else
                 {
-                    if (kliente.sendRequest.GetConnectList_Callback != null)
-                        kliente.sendRequest.GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
-                    RemoveClient(remoteKey);
-                    if (this.OnSocketExceptionNotificationEvent != null)
-                        this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
-                    return;
+                    // The event remote client don't exists type response
+                    GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.CONNECTING_FAILED, 0);
                 }
-            }
-            else
-            {
-                // The event remote client don't exists type response
-                GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.CONNECTING_FAILED, 0);
             }
         }
 
         public void RemoveClient(string remoteKey)
         {
-            int clientManagementIndex = GetClientManagementIndex(remoteKey);
-            if (clientManagementIndex != -1)
+            lock (clientListLock)
             {
-                clientList.Remove(remoteKey);
-                if (this.OnDebugEventEvent != null)
-                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REMOTE_CLIENT_REMOVED, null, remoteKey);
+                int clientManagementIndex = GetClientManagementIndex(remoteKey);
+                if (clientManagementIndex != -1)
+                {
+                    clientList.Remove(remoteKey);
+                    if (this.OnDebugEventEvent != null)
+                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REMOTE_CLIENT_REMOVED, null, remoteKey);
 
-                clientManagement_All[clientManagementIndex].DisposeComponents();
-                clientManagement_All[clientManagementIndex] = null;
+                    clientManagement_All[clientManagementIndex].DisposeComponents();
+                    clientManagement_All[clientManagementIndex] = null;
+                }
             }
         }
         #endregion
@@ -533,77 +567,80 @@ namespace rensalix
         private void SendData_End(IAsyncResult iar)
         {
             string klientKey = (string)iar.AsyncState;
-            TCPclientManagement kliente = GetClientManagement(klientKey);
-            int klientIndex = GetClientManagementIndex(klientKey);
-
-            if (kliente == null)
-                return;
-            if (kliente.client == null)
-                return;
-            if (!kliente.client.Connected)
-                return;
-
-            try
+            lock (clientListLock)
             {
-                int sizeofs = kliente.client.EndSend(iar);
+                TCPclientManagement kliente = GetClientManagement(klientKey);
+                int klientIndex = GetClientManagementIndex(klientKey);
 
-                if (sizeofs > 0)
+                if (kliente == null)
+                    return;
+                if (kliente.client == null)
+                    return;
+                if (!kliente.client.Connected)
+                    return;
+
+                try
                 {
-                    if (kliente.sendRequest != null)
+                    int sizeofs = kliente.client.EndSend(iar);
+
+                    if (sizeofs > 0)
                     {
-                        byte[] bytes = kliente.sendRequest.sendBytes;
-                        // The event message sent
-                        if (this.OnDebugEventEvent != null)
-                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REQUEST_MESSAGE_SENT, bytes, kliente.remoteKey);
-                    }
-                    if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.SENDING)
-                    {
-                        if (kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED)
+                        if (kliente.sendRequest != null)
                         {
-                            if (kliente.sendRequest != null)
-                            {
-                                if (kliente.sendRequest.status == "0")
-                                {
-                                    kliente.ResetSendRequest();
-                                    kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
-                                    return;
-                                }
-                                else
-                                {
-                                    if (kliente.useAsyncReceiveMethod)
-                                        ReceiveData_Start(klientIndex);
-                                    else
-                                        kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
-                                }
-                            }
+                            byte[] bytes = kliente.sendRequest.sendBytes;
+                            // The event message sent
+                            if (this.OnDebugEventEvent != null)
+                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REQUEST_MESSAGE_SENT, bytes, kliente.remoteKey);
                         }
-                        else if (kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTING)
+                        if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.SENDING)
                         {
-                            if (kliente.sendRequest != null)
+                            if (kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED)
                             {
-                                if (kliente.sendRequest.status == "0")
+                                if (kliente.sendRequest != null)
                                 {
-                                    return;
+                                    if (kliente.sendRequest.status == "0")
+                                    {
+                                        kliente.ResetSendRequest();
+                                        kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                                        return;
+                                    }
+                                    else
+                                    {
+                                        if (kliente.useAsyncReceiveMethod)
+                                            ReceiveData_Start(klientIndex);
+                                        else
+                                            kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
+                                    }
                                 }
                             }
-                            ReceiveData_Start(klientIndex);
+                            else if (kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTING)
+                            {
+                                if (kliente.sendRequest != null)
+                                {
+                                    if (kliente.sendRequest.status == "0")
+                                    {
+                                        return;
+                                    }
+                                }
+                                ReceiveData_Start(klientIndex);
+                            }
                         }
                     }
                 }
-            }
-            catch (SocketException se)
-            {
-                // Capture code error
-                int errCode = se.ErrorCode;
-                FinishForSocketException(klientIndex, errCode);
-                if (this.OnSocketExceptionNotificationEvent != null)
-                    this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
-            }
-            catch (Exception e)
-            {
-                FinishForException(klientIndex);
-                if (this.OnExceptionNotificationEvent != null)
-                    this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
+                catch (SocketException se)
+                {
+                    // Capture code error
+                    int errCode = se.ErrorCode;
+                    FinishForSocketException(klientIndex, errCode);
+                    if (this.OnSocketExceptionNotificationEvent != null)
+                        this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
+                }
+                catch (Exception e)
+                {
+                    FinishForException(klientIndex);
+                    if (this.OnExceptionNotificationEvent != null)
+                        this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
+                }
             }
         }
 
@@ -623,46 +660,49 @@ namespace rensalix
         private void ReceiveData_End(IAsyncResult iar)
         {
             string klientKey = (string)iar.AsyncState;
-            TCPclientManagement kliente = GetClientManagement(klientKey);
-            int klientIndex = GetClientManagementIndex(klientKey);
-
-            if (kliente == null)
-                return;
-
-            kliente.beginReceiveActive = false;
-
-            if (kliente.client == null)
-                return;
-            if (!kliente.client.Connected)
-                return;
-
-            try
+            lock (clientListLock)
             {
-                int recv = kliente.client.EndReceive(iar);
+                TCPclientManagement kliente = GetClientManagement(klientKey);
+                int klientIndex = GetClientManagementIndex(klientKey);
 
-                if (recv == 0)
-                {
-                    ExecuteDisconnect(kliente.remoteKey);
+                if (kliente == null)
                     return;
-                }
-                else
+
+                kliente.beginReceiveActive = false;
+
+                if (kliente.client == null)
+                    return;
+                if (!kliente.client.Connected)
+                    return;
+
+                try
                 {
-                    ProcessRecevedPacket(recv, klientIndex);
+                    int recv = kliente.client.EndReceive(iar);
+
+                    if (recv == 0)
+                    {
+                        ExecuteDisconnect(kliente.remoteKey);
+                        return;
+                    }
+                    else
+                    {
+                        ProcessRecevedPacket(recv, klientIndex);
+                    }
                 }
-            }
-            catch (SocketException se)
-            {
-                // Capture code error
-                int errCode = se.ErrorCode;
-                FinishForSocketException(klientIndex, errCode);
-                if (this.OnSocketExceptionNotificationEvent != null)
-                    this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
-            }
-            catch (Exception e)
-            {
-                FinishForException(klientIndex);
-                if (this.OnExceptionNotificationEvent != null)
-                    this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
+                catch (SocketException se)
+                {
+                    // Capture code error
+                    int errCode = se.ErrorCode;
+                    FinishForSocketException(klientIndex, errCode);
+                    if (this.OnSocketExceptionNotificationEvent != null)
+                        this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
+                }
+                catch (Exception e)
+                {
+                    FinishForException(klientIndex);
+                    if (this.OnExceptionNotificationEvent != null)
+                        this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
+                }
             }
         }
 
@@ -674,66 +714,69 @@ namespace rensalix
                 cntPause++;
 
                 // Check client socket for packets waiting to be read
-                if ((clientList != null) && (clientList.Count > 0))
+                lock (clientListLock)
                 {
-                    IList<int> klientList_indexes = clientList.Values;
-                    List<int> tmp = new List<int>();
-
-                    tmp.AddRange(klientList_indexes);
-
-                    int cntReadAvailable = 0;
-                    foreach (int kXp in tmp)
+                    if ((clientList != null) && (clientList.Count > 0))
                     {
-                        if (cntReadAvailable < 10)
+                        IList<int> klientList_indexes = clientList.Values;
+                        List<int> tmp = new List<int>();
+
+                        tmp.AddRange(klientList_indexes);
+
+                        int cntReadAvailable = 0;
+                        foreach (int kXp in tmp)
                         {
-                            TCPclientManagement kliente = clientManagement_All[kXp];
-                            if ((kliente != null) && kliente.client.Connected &&
-                                (kliente.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
+                            if (cntReadAvailable < 10)
                             {
-                                if ((kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
-                                    (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
+                                TCPclientManagement kliente = clientManagement_All[kXp];
+                                if ((kliente != null) && kliente.client.Connected &&
+                                    (kliente.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
                                 {
-                                    int availableBytes = kliente.client.Available;
-
-                                    if (availableBytes > 0)
+                                    if ((kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
+                                        (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
                                     {
-                                        // Reset inactivity count
-                                        kliente.cntInactivity = 0;
-                                        // Receive data from the client socket
-                                        try
+                                        int availableBytes = kliente.client.Available;
+
+                                        if (availableBytes > 0)
                                         {
-                                            kliente.ResetRecPacket();
-                                            kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
-                                            int recv = kliente.client.Receive(kliente.recPacket, 0, 1024, SocketFlags.None);
+                                            // Reset inactivity count
+                                            kliente.cntInactivity = 0;
+                                            // Receive data from the client socket
+                                            try
+                                            {
+                                                kliente.ResetRecPacket();
+                                                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
+                                                int recv = kliente.client.Receive(kliente.recPacket, 0, 1024, SocketFlags.None);
 
-                                            ProcessRecevedPacket(recv, kXp);
-                                            cntReadAvailable++;
-                                        }
-                                        catch (SocketException se)
-                                        {
-                                            // Capture code error
-                                            int errCode = se.ErrorCode;
-                                            FinishForSocketException(kXp, errCode);
-                                            if (this.OnSocketExceptionNotificationEvent != null)
-                                                this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
-                                        }
+                                                ProcessRecevedPacket(recv, kXp);
+                                                cntReadAvailable++;
+                                            }
+                                            catch (SocketException se)
+                                            {
+                                                // Capture code error
+                                                int errCode = se.ErrorCode;
+                                                FinishForSocketException(kXp, errCode);
+                                                if (this.OnSocketExceptionNotificationEvent != null)
+                                                    this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
+                                            }
 
-                                        catch (Exception e)
-                                        {
-                                            FinishForException(kXp);
-                                            if (this.OnExceptionNotificationEvent != null)
-                                                this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
-                                        }
+                                            catch (Exception e)
+                                            {
+                                                FinishForException(kXp);
+                                                if (this.OnExceptionNotificationEvent != null)
+                                                    this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
+                                            }
 
-                                    }//if (availableBytes > 0)
-                                }//if ((kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
-                            }//if ((kliente != null) && kliente.client.Connected &&
+                                        }//if (availableBytes > 0)
+                                    }//if ((kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
+                                }//if ((kliente != null) && kliente.client.Connected &&
 
-                        }//if (cntReadAvailable < 10)
+                            }//if (cntReadAvailable < 10)
 
-                    }//foreach (int kXp in tmp)
+                        }//foreach (int kXp in tmp)
 
-                }// if ((clientList != null) && (clientList.Count > 0))
+                    }// if ((clientList != null) && (clientList.Count > 0))
+                }
                 if (cntPause >= 500)
                 {
                     cntPause = 0;
@@ -1454,7 +1497,8 @@ namespace rensalix
                 {
                     int requestsSent = 0;
                     List<int> TOFU_swap_of_memory = new List<int>();
-                    TOFU_swap_of_memory.AddRange(inputSendRequestIndexesList);
+                    lock (inputSendRequestLock)
+                        TOFU_swap_of_memory.AddRange(inputSendRequestIndexesList);
                     foreach (int i in TOFU_swap_of_memory)
                     {
                         TCPinputSendRequest inSendRequest = inputSendRequestBuffer[i];
@@ -1464,43 +1508,53 @@ namespace rensalix
                             TCP_IP_Port_Manager.AsyncResponseCallbackDelegate AsyncResponse_Callback = inSendRequest.AsyncResponse_Callback;
                             Object state = inSendRequest.state;
 
-                            if (IsConnected(remoteKey))
+                            lock (clientListLock)
                             {
-                                // Extract data from the input send request
-                                int clientManagementIndex = clientList[remoteKey];
-                                TCPclientManagement klient = clientManagement_All[clientManagementIndex];
-                                // If there is no pending request to be send, then use the input send request to 'create' a new one and send it
-                                if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) && (klient.sendRequest == null))
+                                if (IsConnected(remoteKey))
                                 {
-                                    if (requestsSent < 5)
+                                    // Extract data from the input send request
+                                    int clientManagementIndex = clientList[remoteKey];
+                                    TCPclientManagement klient = clientManagement_All[clientManagementIndex];
+                                    // If there is no pending request to be send, then use the input send request to 'create' a new one and send it
+                                    if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) && (klient.sendRequest == null))
                                     {
-                                        byte[] sendBytes = inSendRequest.sendBytes;
-                                        TCPsendRequest sendRequest = new TCPsendRequest(sendBytes, AsyncResponse_Callback, state);
+                                        if (requestsSent < 5)
+                                        {
+                                            byte[] sendBytes = inSendRequest.sendBytes;
+                                            TCPsendRequest sendRequest = new TCPsendRequest(sendBytes, AsyncResponse_Callback, state);
 
-                                        klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
-                                        klient.sendRequest = sendRequest;
-                                        // Send request to the client asynchronously
-                                        SendRequest_Async(clientManagementIndex);
-                                        requestsSent++;
+                                            klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
+                                            klient.sendRequest = sendRequest;
+                                            // Send request to the client asynchronously
+                                            SendRequest_Async(clientManagementIndex);
+                                            requestsSent++;
 
-                                        // Remove the index from indexes list and free request buffer position
+                                            // Remove the index from indexes list and free request buffer position
+                                            lock (inputSendRequestLock)
+                                            {
+                                                inputSendRequestIndexesList.Remove(i);
+                                                inputSendRequestBuffer[i] = null;
+                                            }
+                                        }// if (requestsSent < 5)
+                                    }
+                                }
+                                else
+                                {
+                                    AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.REQUEST_CANCELLED_FOR_NOT_CONNECTED, null, 0, remoteKey, state));
+                                    // Remove the index from indexes list and free request buffer position
+                                    lock (inputSendRequestLock)
+                                    {
                                         inputSendRequestIndexesList.Remove(i);
                                         inputSendRequestBuffer[i] = null;
-                                    }// if (requestsSent < 5)
+                                    }
                                 }
-                            }
-                            else
-                            {
-                                AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.REQUEST_CANCELLED_FOR_NOT_CONNECTED, null, 0, remoteKey, state));
-                                // Remove the index from indexes list and free request buffer position
-                                inputSendRequestIndexesList.Remove(i);
-                                inputSendRequestBuffer[i] = null;
                             }
                         }
                         else
                         {
                             // Remove the index from indexes list
-                            inputSendRequestIndexesList.Remove(i);
+                            lock (inputSendRequestLock)
+                                inputSendRequestIndexesList.Remove(i);
                         }
                     }//foreach (int i in TOFU_swap_of_memory)
                     TOFU_swap_of_memory.Clear();
@@ -1514,23 +1568,26 @@ namespace rensalix
 
         private bool SaveInputSendRequest(TCPinputSendRequest inputSendRequest)
         {
-            int buffIndex = -1;
-            for (int i = 0; i < TCP_IP_Port_Manager.INPUT_SEND_REQUEST_BUFFER_MAX_LENGHT; i++)
+            lock (inputSendRequestLock)
             {
-                if (inputSendRequestBuffer[i] == null)
+                int buffIndex = -1;
+                for (int i = 0; i < TCP_IP_Port_Manager.INPUT_SEND_REQUEST_BUFFER_MAX_LENGHT; i++)
                 {
-                    buffIndex = i;
-                    break;
+                    if (inputSendRequestBuffer[i] == null)
+                    {
+                        buffIndex = i;
+                        break;
+                    }
                 }
+                if (buffIndex >= 0)
+                {
+                    inputSendRequestBuffer[buffIndex] = inputSendRequest;
+                    inputSendRequestIndexesList.Add(buffIndex);
+                    return true;
+                }
+                else
+                    return false;
             }
-            if (buffIndex >= 0)
-            {
-                inputSendRequestBuffer[buffIndex] = inputSendRequest;
-                inputSendRequestIndexesList.Add(buffIndex);
-                return true;
-            }
-            else
-                return false;
         }
 
         public delegate void AsyncResponseCallbackDelegate(TCPasyncResult asyncResult);

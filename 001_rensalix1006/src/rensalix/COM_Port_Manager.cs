@@ -42,6 +42,7 @@ namespace rensalix
         private DisconnectEventDelegate OnDisconnectEvent;
         private COMinputSendRequest[] inputSendRequestBuffer;
         private List<int> inputSendRequestIndexesList;
+        private readonly object inputSendRequestLock = new object();
         private bool disconnectRequest;
         public delegate void DisconnectEventDelegate(COM_Globals.enDisconnectResponseEvent responseEvent);
 
@@ -821,15 +822,18 @@ namespace rensalix
                         if (this.disconnectRequest)
                         {
                             this.CloseCOMport();
-                            while ((this.inputSendRequestIndexesList != null) && (this.inputSendRequestIndexesList.Count > 0))
+                            lock (inputSendRequestLock)
                             {
-                                int index = this.inputSendRequestIndexesList[0];
-                                COMinputSendRequest ccommand = this.inputSendRequestBuffer[index];
-                                this.inputSendRequestBuffer[index] = null;
-                                this.inputSendRequestIndexesList.RemoveAt(0);
-                                if (ccommand != null)
-                                    if (ccommand.Response_Callback != null)
-                                        ccommand.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, ccommand.state);
+                                while ((this.inputSendRequestIndexesList != null) && (this.inputSendRequestIndexesList.Count > 0))
+                                {
+                                    int index = this.inputSendRequestIndexesList[0];
+                                    COMinputSendRequest ccommand = this.inputSendRequestBuffer[index];
+                                    this.inputSendRequestBuffer[index] = null;
+                                    this.inputSendRequestIndexesList.RemoveAt(0);
+                                    if (ccommand != null)
+                                        if (ccommand.Response_Callback != null)
+                                            ccommand.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, ccommand.state);
+                                }
                             }
                             this.disconnectRequest = false;
                             if (this.OnDisconnectEvent != null)
@@ -847,9 +851,13 @@ namespace rensalix
                         }
                         else if (this.inputSendRequestIndexesList.Count > 0)
                         {
-                            COMinputSendRequest command = this.inputSendRequestBuffer[this.inputSendRequestIndexesList[0]];
-                            this.inputSendRequestBuffer[this.inputSendRequestIndexesList[0]] = null;
-                            this.inputSendRequestIndexesList.RemoveAt(0);
+                            COMinputSendRequest command;
+                            lock (inputSendRequestLock)
+                            {
+                                command = this.inputSendRequestBuffer[this.inputSendRequestIndexesList[0]];
+                                this.inputSendRequestBuffer[this.inputSendRequestIndexesList[0]] = null;
+                                this.inputSendRequestIndexesList.RemoveAt(0);
+                            }
                             if (command != null)
                             {
                                 this.sendRequest = new COMsendRequest(command.sendBytes, command.Response_Callback, command.state);
@@ -890,15 +898,18 @@ namespace rensalix
                     else
                         this.sendReceiveStatus = enSendRecStatus.INACTIVE;
 
-                    while (this.inputSendRequestIndexesList != null && this.inputSendRequestIndexesList.Count > 0)
+                    lock (inputSendRequestLock)
                     {
-                        int index = this.inputSendRequestIndexesList[0];
-                        COMinputSendRequest ccommand = this.inputSendRequestBuffer[index];
-                        this.inputSendRequestBuffer[index] = null;
-                        this.inputSendRequestIndexesList.RemoveAt(0);
-                        if (ccommand != null)
-                            if (ccommand.Response_Callback != null)
-                                ccommand.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, ccommand.state);
+                        while (this.inputSendRequestIndexesList != null && this.inputSendRequestIndexesList.Count > 0)
+                        {
+                            int index = this.inputSendRequestIndexesList[0];
+                            COMinputSendRequest ccommand = this.inputSendRequestBuffer[index];
+                            this.inputSendRequestBuffer[index] = null;
+                            this.inputSendRequestIndexesList.RemoveAt(0);
+                            if (ccommand != null)
+                                if (ccommand.Response_Callback != null)
+                                    ccommand.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, ccommand.state);
+                        }
                     }
                 }
                 Thread.Sleep(INPUT_SEND_REQUEST_BUFFER_MAX_LENGHT);
@@ -906,23 +917,26 @@ namespace rensalix
         }
         private bool SaveInputSendRequest(COMinputSendRequest inputSendRequest)
         {
-            int saveIndex = -1;
+            lock (inputSendRequestLock)
+            {
+                int saveIndex = -1;
 
-            for (int i = 0; i < INPUT_SEND_REQUEST_BUFFER_MAX_LENGHT; i++)
-            {
-                if (this.inputSendRequestBuffer[i] == null)
+                for (int i = 0; i < INPUT_SEND_REQUEST_BUFFER_MAX_LENGHT; i++)
                 {
-                    saveIndex = i;
-                    break;
+                    if (this.inputSendRequestBuffer[i] == null)
+                    {
+                        saveIndex = i;
+                        break;
+                    }
                 }
+                if (saveIndex >= 0)
+                {
+                    this.inputSendRequestBuffer[saveIndex] = inputSendRequest;
+                    this.inputSendRequestIndexesList.Add(saveIndex);
+                    return true;
+                }
+                return false;
             }
-            if (saveIndex >= 0)
-            {
-                this.inputSendRequestBuffer[saveIndex] = inputSendRequest;
-                this.inputSendRequestIndexesList.Add(saveIndex);
-                return true;
-            }
-            return false;
         }
         public void SendReceive(byte[] sendBytes, ResponseCallbackDelegate Response_Callback, Object state)
         {

@@ -554,6 +554,11 @@ namespace rensalix
 
                     byte numberOfAlarmRecords = Convert.ToByte(ASCIIEncoding.ASCII.GetString(msgBytes, place, 1));
                     place++;
+                    if (numberOfAlarmRecords == 0)
+                    {
+                        this.sendAlarmsInfoList = new List<TCP_Response_SA.s_TCP_SendAlarmsInfo>();
+                        break;
+                    }
 
                     bytesLeft = (Int32)length - place;
                     int typeOfFormat = (bytesLeft - (numberOfAlarmRecords + 1)) / numberOfAlarmRecords;
@@ -769,6 +774,11 @@ namespace rensalix
             {
                 byte numberOfAlarmRecords = Convert.ToByte(ASCIIEncoding.ASCII.GetString(msgBytes, place, 1));
                 place++;
+                if (numberOfAlarmRecords == 0)
+                {
+                    this.sendAlarmsInfoList = new List<TCP_Response_SA.s_TCP_SendAlarmsInfo>();
+                    return;
+                }
 
                 bytesLeft = (Int32)length - place;
                 int typeOfFormat = (bytesLeft - (numberOfAlarmRecords + 1)) / numberOfAlarmRecords;
