@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using rensalix;
 using Xunit;
 
@@ -67,6 +68,13 @@ namespace PowCom.Tests
                         manager.SendSWmessage(remoteKey, 1, function, loadData, collect);
                         return StandIn.Take(replies).responseData;
                     });
+
+                    // requests from several threads at once are each answered
+                    for (int round = 0; round < 10; round++)
+                    {
+                        Parallel.For(0, 8, t => { for (byte k = 0; k < 5; k++) manager.GetDataArray(remoteKey, 1, k, collect); });
+                        Assert.All(Enumerable.Range(0, 40).Select(k => StandIn.Take(replies)), reply => Assert.Equal(enResponseTypes.DATA_ARRAY_RESPONSE, reply.responseType));
+                    }
 
                     BlockingCollection<object[]> finished = new BlockingCollection<object[]>();
                     Assert.True(new TCP_Connect_Manager(tcpIPportManager).FinalizeConnection(remoteKey, 1, "1234", TCP_Connect_Manager.enConnectActions.FINALIZE_EXCLUSIVE_CONNECTION,

@@ -170,16 +170,19 @@ namespace rensalix
             _myTimer = null;
 
             // Discard inputSendRequestBuffer
-            if (inputSendRequestIndexesList.Count > 0)
+            lock (inputSendRequestLock)
             {
-                foreach (int i in inputSendRequestIndexesList)
+                if (inputSendRequestIndexesList.Count > 0)
                 {
-                    inputSendRequestBuffer[i] = null;
+                    foreach (int i in inputSendRequestIndexesList)
+                    {
+                        inputSendRequestBuffer[i] = null;
+                    }
+                    inputSendRequestIndexesList.Clear();
                 }
-                inputSendRequestIndexesList.Clear();
+                inputSendRequestBuffer = null;
+                inputSendRequestIndexesList = null;
             }
-            inputSendRequestBuffer = null;
-            inputSendRequestIndexesList = null;
 
             // Discard clientManagement_All
             lock (clientListLock)

@@ -157,16 +157,19 @@ namespace rensalix
             this._tmrResponseTimeout.Dispose();
             this._tmrReceveTimeout.Stop();
             this._tmrReceveTimeout.Dispose();
-            if (inputSendRequestIndexesList.Count > 0)
+            lock (inputSendRequestLock)
             {
-                foreach (int index in inputSendRequestIndexesList)
+                if (inputSendRequestIndexesList.Count > 0)
                 {
-                    this.inputSendRequestBuffer[index] = null;
+                    foreach (int index in inputSendRequestIndexesList)
+                    {
+                        this.inputSendRequestBuffer[index] = null;
+                    }
+                    inputSendRequestIndexesList.Clear();
                 }
-                inputSendRequestIndexesList.Clear();
+                this.inputSendRequestBuffer = null;
+                this.inputSendRequestIndexesList = null;
             }
-            this.inputSendRequestBuffer = null;
-            this.inputSendRequestIndexesList = null;
             this.sendRequest = null;
         }
         private bool OpenPort()
