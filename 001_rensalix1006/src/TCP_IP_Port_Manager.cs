@@ -214,62 +214,61 @@ namespace rensalix
             {
                 if ((clientList != null) && (clientList.Count > 0))
                 {
-                    IList<int> klientList_indexes = clientList.Values;
-                    List<int> tmp = new List<int>();
-                    tmp.AddRange(klientList_indexes);
+                    List<int> indexes = new List<int>();
+                    indexes.AddRange(clientList.Values);
 
                     int cntResponseDelayDetected = 0;
-                    foreach (int kpl in tmp)
+                    foreach (int clientManagementIndex in indexes)
                     {
                         if (cntResponseDelayDetected < 10)
                         {
-                            TCPclientManagement klient = clientManagement_All[kpl];
-                            if ((klient != null) && klient.client.Connected && (klient.sendRequest != null))
+                            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+                            if ((clientManagement != null) && clientManagement.client.Connected && (clientManagement.sendRequest != null))
                             {
-                                if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
-                                    (klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
+                                if ((clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
+                                    (clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
                                 {
-                                    klient.cntResponseDalay++;
-                                    if (klient.cntResponseDalay >= responseDalay_Limit)
+                                    clientManagement.cntResponseDalay++;
+                                    if (clientManagement.cntResponseDalay >= responseDalay_Limit)
                                     {
-                                        klient.cntResponseDalay = 0;
-                                        klient.cntRetry++;
-                                        if (klient.cntRetry <= this.cntResendAttempts_Limit)
+                                        clientManagement.cntResponseDalay = 0;
+                                        clientManagement.cntRetry++;
+                                        if (clientManagement.cntRetry <= this.cntResendAttempts_Limit)
                                         {
                                             // The event response delay detected
-                                            if (klient.sendRequest.AsyncResponse_Callback != null)
-                                                klient.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_DELAY, null, 0, klient.remoteKey, klient.sendRequest.state));
+                                            if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                                                clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_DELAY, null, 0, clientManagement.remoteKey, clientManagement.sendRequest.state));
                                             if (this.OnDebugEventEvent != null)
-                                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_DELAY_DETECTED, null, klient.remoteKey);
+                                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_DELAY_DETECTED, null, clientManagement.remoteKey);
                                             // Discard incomplete message if any
-                                            DiscardIncompleteMessage(kpl);
+                                            DiscardIncompleteMessage(clientManagementIndex);
                                             // Start again to write
-                                            klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
-                                            SendRequest_Async(kpl);
+                                            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
+                                            SendRequest_Async(clientManagementIndex);
                                             cntResponseDelayDetected++;
                                         }
                                         else  // No response received
                                         {
                                             // The event no response
-                                            if (klient.sendRequest.AsyncResponse_Callback != null)
-                                                klient.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.NO_RESPONSE, null, 0, klient.remoteKey, klient.sendRequest.state));
+                                            if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                                                clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.NO_RESPONSE, null, 0, clientManagement.remoteKey, clientManagement.sendRequest.state));
                                             if (this.OnDebugEventEvent != null)
-                                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REMOTE_NOT_RESPONDING, null, klient.remoteKey);
+                                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REMOTE_NOT_RESPONDING, null, clientManagement.remoteKey);
 
-                                            if (klient != null)
+                                            if (clientManagement != null)
                                             {
                                                 // Relaese memory after a response
-                                                klient.ResetSendRequest();
-                                                klient.ResetRecMessage();
-                                                klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                                                clientManagement.ResetSendRequest();
+                                                clientManagement.ResetRecMessage();
+                                                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
                                             }
                                         }// else
 
-                                    }// if (klient.cntResponseDalay >= responseDalay_Limit)
-                                }// if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
-                            }// if ((klient != null) && klient.client.Connected && (klient.sendRequest != null))
+                                    }// if (clientManagement.cntResponseDalay >= responseDalay_Limit)
+                                }// if ((clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE) ||
+                            }// if ((clientManagement != null) && clientManagement.client.Connected && (clientManagement.sendRequest != null))
                         }// if (cntResponseDelayDetected < 10)
-                    }// foreach (int kpl in tmp)
+                    }// foreach (int clientManagementIndex in indexes)
                 }// if ((clientList != null) && (clientList.Count > 0))
             }
             myTimer_OnInterval250msExpired_InProgress = false;
@@ -287,32 +286,31 @@ namespace rensalix
             {
                 if ((clientList != null) && (clientList.Count > 0))
                 {
-                    IList<int> klientList_indexes = clientList.Values;
-                    List<int> tmp = new List<int>();
-                    tmp.AddRange(klientList_indexes);
+                    List<int> indexes = new List<int>();
+                    indexes.AddRange(clientList.Values);
 
                     int cntInactivityDetected = 0;
-                    foreach (int kePe in tmp)
+                    foreach (int clientManagementIndex in indexes)
                     {
                         if (cntInactivityDetected < 20)
                         {
-                            TCPclientManagement kliente = clientManagement_All[kePe];
-                            if ((kliente != null) && kliente.client.Connected && (kliente.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
+                            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+                            if ((clientManagement != null) && clientManagement.client.Connected && (clientManagement.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
                             {
-                                if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE)
+                                if (clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE)
                                 {
-                                    kliente.cntInactivity++;
-                                    if (kliente.cntInactivity >= inactivityInterval_Limit)
+                                    clientManagement.cntInactivity++;
+                                    if (clientManagement.cntInactivity >= inactivityInterval_Limit)
                                     {
-                                        kliente.cntInactivity = 0;
+                                        clientManagement.cntInactivity = 0;
                                         if (this.OnClientInactivityNotificationEvent != null)
-                                            this.OnClientInactivityNotificationEvent(kliente.remoteKey);
+                                            this.OnClientInactivityNotificationEvent(clientManagement.remoteKey);
                                         cntInactivityDetected++;
                                     }
                                 }
                                 else
                                 {
-                                    kliente.cntInactivity = 0;
+                                    clientManagement.cntInactivity = 0;
                                 }
                             }
                         }
@@ -399,7 +397,7 @@ namespace rensalix
 
             lock (clientListLock)
             {
-                // Verify if klient exists
+                // Verify if client exists
                 if (clientList.ContainsKey(remoteKey))
                 {
                     // The event remote client already connected type response
@@ -407,7 +405,7 @@ namespace rensalix
                     return;
                 }
 
-                // Verify if klienteList limit is reached
+                // Verify if clientList limit is reached
                 int clientIndex = -1;
                 for (int i = 0; i < clientManagement_All.Length; i++)
                 {
@@ -422,23 +420,23 @@ namespace rensalix
                 {
                     clientList[remoteKey] = clientIndex;
                     TCPsendRequest sendRequest = new TCPsendRequest(GetConnectList_Callback);
-                    TCPclientManagement klient = new TCPclientManagement(remoteKey, client, sendRequest);
-                    clientManagement_All[clientIndex] = klient;
+                    TCPclientManagement clientManagement = new TCPclientManagement(remoteKey, client, sendRequest);
+                    clientManagement_All[clientIndex] = clientManagement;
                     // Send debug message
                     if (this.OnDebugEventEvent != null)
                         this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CONNECTED, null, remoteKey);
 
                     // Start async receive
-                    klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
-                    klient.beginReceiveActive = true;
+                    clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
+                    clientManagement.beginReceiveActive = true;
                     try
                     {
-                        klient.client.BeginReceive(klient.recPacket, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData_End), klient.remoteKey);
+                        clientManagement.client.BeginReceive(clientManagement.recPacket, 0, TCPclientManagement.DATA_SIZE, SocketFlags.None, new AsyncCallback(ReceiveData_End), clientManagement.remoteKey);
                     }
                     catch (SocketException se)
                     {
-                        if (klient.sendRequest.GetConnectList_Callback != null)
-                            klient.sendRequest.GetConnectList_Callback(klient.remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
+                        if (clientManagement.sendRequest.GetConnectList_Callback != null)
+                            clientManagement.sendRequest.GetConnectList_Callback(clientManagement.remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
                         RemoveClient(remoteKey);
                         if (this.OnSocketExceptionNotificationEvent != null)
                             this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
@@ -455,27 +453,27 @@ namespace rensalix
 
         private void ResetClientManagementToStartPoint(Socket siteClient, int clientManagementIndex)
         {
-            TCPclientManagement klient = clientManagement_All[clientManagementIndex];
-            Socket oldClient = klient.client;
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+            Socket oldClient = clientManagement.client;
             if (oldClient.Connected)
             {
                 oldClient.Shutdown(SocketShutdown.Both);
                 oldClient.Close();
             }
-            klient.client = siteClient;
+            clientManagement.client = siteClient;
 
-            klient.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
-            klient.beginReceiveActive = false;
+            clientManagement.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
+            clientManagement.beginReceiveActive = false;
             // Reset incomplet msg and damaged msg length
-            klient.recMsgLength = 0;
-            klient.recMsgID = null;
-            klient.recStatus = null;
-            klient.ResetRecPacket();
-            klient.ResetRecMessage();
-            klient.ms_incompleteMessage = new MemoryStream();
-            klient.ms_damagedData = new MemoryStream();
-            klient.ResetSendRequest();
-            klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+            clientManagement.recMsgLength = 0;
+            clientManagement.recMsgID = null;
+            clientManagement.recStatus = null;
+            clientManagement.ResetRecPacket();
+            clientManagement.ResetRecMessage();
+            clientManagement.ms_incompleteMessage = new MemoryStream();
+            clientManagement.ms_damagedData = new MemoryStream();
+            clientManagement.ResetSendRequest();
+            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
         }
 
         public void RestoreClientConnection(string remoteKey, Socket client, GetConnectListCallbackDelegate GetConnectList_Callback)
@@ -494,30 +492,30 @@ namespace rensalix
 
             lock (clientListLock)
             {
-                // Verify if klient exists
-                int klientIndex = GetClientManagementIndex(remoteKey);
-                if (klientIndex != -1)
+                // Verify if client exists
+                int clientManagementIndex = GetClientManagementIndex(remoteKey);
+                if (clientManagementIndex != -1)
                 {
-                    TCPclientManagement kliente = GetClientManagement(remoteKey);
-                    ResetClientManagementToStartPoint(client, klientIndex);
+                    TCPclientManagement clientManagement = GetClientManagement(remoteKey);
+                    ResetClientManagementToStartPoint(client, clientManagementIndex);
                     // Send debug message
                     if (this.OnDebugEventEvent != null)
                         this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CONNECTED, null, remoteKey);
 
-                    kliente.sendRequest = new TCPsendRequest(GetConnectList_Callback);
-                    kliente.remoteStatus = TCPclientManagement.enRemoteStatus.CONNECTING;
-                    kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
+                    clientManagement.sendRequest = new TCPsendRequest(GetConnectList_Callback);
+                    clientManagement.remoteStatus = TCPclientManagement.enRemoteStatus.CONNECTING;
+                    clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
                     // Start async receive
-                    kliente.beginReceiveActive = true;
+                    clientManagement.beginReceiveActive = true;
 
                     try
                     {
-                        kliente.client.BeginReceive(kliente.recPacket, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData_End), kliente.remoteKey);
+                        clientManagement.client.BeginReceive(clientManagement.recPacket, 0, TCPclientManagement.DATA_SIZE, SocketFlags.None, new AsyncCallback(ReceiveData_End), clientManagement.remoteKey);
                     }
                     catch (SocketException se)
                     {
-                        if (kliente.sendRequest.GetConnectList_Callback != null)
-                            kliente.sendRequest.GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
+                        if (clientManagement.sendRequest.GetConnectList_Callback != null)
+                            clientManagement.sendRequest.GetConnectList_Callback(remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_SOCKET_ERROR, se.ErrorCode);
                         RemoveClient(remoteKey);
                         if (this.OnSocketExceptionNotificationEvent != null)
                             this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
@@ -553,10 +551,10 @@ namespace rensalix
         #region  AsyncSend and Receive
         private void SendRequest_Async(int clientManagementIndex)
         {
-            TCPclientManagement kliente = clientManagement_All[clientManagementIndex];
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
             try
             {
-                kliente.client.BeginSend(kliente.sendRequest.sendBytes, 0, kliente.sendRequest.sendBytes.Length, SocketFlags.None, new AsyncCallback(SendData_End), kliente.remoteKey);
+                clientManagement.client.BeginSend(clientManagement.sendRequest.sendBytes, 0, clientManagement.sendRequest.sendBytes.Length, SocketFlags.None, new AsyncCallback(SendData_End), clientManagement.remoteKey);
             }
             catch (SocketException se)
             {
@@ -569,63 +567,63 @@ namespace rensalix
 
         private void SendData_End(IAsyncResult iar)
         {
-            string klientKey = (string)iar.AsyncState;
+            string remoteKey = (string)iar.AsyncState;
             lock (clientListLock)
             {
-                TCPclientManagement kliente = GetClientManagement(klientKey);
-                int klientIndex = GetClientManagementIndex(klientKey);
+                TCPclientManagement clientManagement = GetClientManagement(remoteKey);
+                int clientManagementIndex = GetClientManagementIndex(remoteKey);
 
-                if (kliente == null)
+                if (clientManagement == null)
                     return;
-                if (kliente.client == null)
+                if (clientManagement.client == null)
                     return;
-                if (!kliente.client.Connected)
+                if (!clientManagement.client.Connected)
                     return;
 
                 try
                 {
-                    int sizeofs = kliente.client.EndSend(iar);
+                    int sizeofs = clientManagement.client.EndSend(iar);
 
                     if (sizeofs > 0)
                     {
-                        if (kliente.sendRequest != null)
+                        if (clientManagement.sendRequest != null)
                         {
-                            byte[] bytes = kliente.sendRequest.sendBytes;
+                            byte[] bytes = clientManagement.sendRequest.sendBytes;
                             // The event message sent
                             if (this.OnDebugEventEvent != null)
-                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REQUEST_MESSAGE_SENT, bytes, kliente.remoteKey);
+                                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.REQUEST_MESSAGE_SENT, bytes, clientManagement.remoteKey);
                         }
-                        if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.SENDING)
+                        if (clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.SENDING)
                         {
-                            if (kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED)
+                            if (clientManagement.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED)
                             {
-                                if (kliente.sendRequest != null)
+                                if (clientManagement.sendRequest != null)
                                 {
-                                    if (kliente.sendRequest.status == "0")
+                                    if (clientManagement.sendRequest.status == "0")
                                     {
-                                        kliente.ResetSendRequest();
-                                        kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                                        clientManagement.ResetSendRequest();
+                                        clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
                                         return;
                                     }
                                     else
                                     {
-                                        if (kliente.useAsyncReceiveMethod)
-                                            ReceiveData_Start(klientIndex);
+                                        if (clientManagement.useAsyncReceiveMethod)
+                                            ReceiveData_Start(clientManagementIndex);
                                         else
-                                            kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
+                                            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
                                     }
                                 }
                             }
-                            else if (kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTING)
+                            else if (clientManagement.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTING)
                             {
-                                if (kliente.sendRequest != null)
+                                if (clientManagement.sendRequest != null)
                                 {
-                                    if (kliente.sendRequest.status == "0")
+                                    if (clientManagement.sendRequest.status == "0")
                                     {
                                         return;
                                     }
                                 }
-                                ReceiveData_Start(klientIndex);
+                                ReceiveData_Start(clientManagementIndex);
                             }
                         }
                     }
@@ -634,13 +632,13 @@ namespace rensalix
                 {
                     // Capture code error
                     int errCode = se.ErrorCode;
-                    FinishForSocketException(klientIndex, errCode);
+                    FinishForSocketException(clientManagementIndex, errCode);
                     if (this.OnSocketExceptionNotificationEvent != null)
                         this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
                 }
                 catch (Exception e)
                 {
-                    FinishForException(klientIndex);
+                    FinishForException(clientManagementIndex);
                     if (this.OnExceptionNotificationEvent != null)
                         this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
                 }
@@ -649,60 +647,60 @@ namespace rensalix
 
         private void ReceiveData_Start(int clientManagementIndex)
         {
-            TCPclientManagement kliente = clientManagement_All[clientManagementIndex];
-            kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
 
-            if (kliente.beginReceiveActive == false)
+            if (clientManagement.beginReceiveActive == false)
             {
-                kliente.ResetRecPacket();
-                kliente.beginReceiveActive = true;
-                kliente.client.BeginReceive(kliente.recPacket, 0, 1024, SocketFlags.None, new AsyncCallback(ReceiveData_End), kliente.remoteKey);
+                clientManagement.ResetRecPacket();
+                clientManagement.beginReceiveActive = true;
+                clientManagement.client.BeginReceive(clientManagement.recPacket, 0, TCPclientManagement.DATA_SIZE, SocketFlags.None, new AsyncCallback(ReceiveData_End), clientManagement.remoteKey);
             }
         }
 
         private void ReceiveData_End(IAsyncResult iar)
         {
-            string klientKey = (string)iar.AsyncState;
+            string remoteKey = (string)iar.AsyncState;
             lock (clientListLock)
             {
-                TCPclientManagement kliente = GetClientManagement(klientKey);
-                int klientIndex = GetClientManagementIndex(klientKey);
+                TCPclientManagement clientManagement = GetClientManagement(remoteKey);
+                int clientManagementIndex = GetClientManagementIndex(remoteKey);
 
-                if (kliente == null)
+                if (clientManagement == null)
                     return;
 
-                kliente.beginReceiveActive = false;
+                clientManagement.beginReceiveActive = false;
 
-                if (kliente.client == null)
+                if (clientManagement.client == null)
                     return;
-                if (!kliente.client.Connected)
+                if (!clientManagement.client.Connected)
                     return;
 
                 try
                 {
-                    int recv = kliente.client.EndReceive(iar);
+                    int recv = clientManagement.client.EndReceive(iar);
 
                     if (recv == 0)
                     {
-                        ExecuteDisconnect(kliente.remoteKey);
+                        ExecuteDisconnect(clientManagement.remoteKey);
                         return;
                     }
                     else
                     {
-                        ProcessRecevedPacket(recv, klientIndex);
+                        ProcessRecevedPacket(recv, clientManagementIndex);
                     }
                 }
                 catch (SocketException se)
                 {
                     // Capture code error
                     int errCode = se.ErrorCode;
-                    FinishForSocketException(klientIndex, errCode);
+                    FinishForSocketException(clientManagementIndex, errCode);
                     if (this.OnSocketExceptionNotificationEvent != null)
                         this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
                 }
                 catch (Exception e)
                 {
-                    FinishForException(klientIndex);
+                    FinishForException(clientManagementIndex);
                     if (this.OnExceptionNotificationEvent != null)
                         this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
                 }
@@ -721,62 +719,61 @@ namespace rensalix
                 {
                     if ((clientList != null) && (clientList.Count > 0))
                     {
-                        IList<int> klientList_indexes = clientList.Values;
-                        List<int> tmp = new List<int>();
+                        List<int> indexes = new List<int>();
 
-                        tmp.AddRange(klientList_indexes);
+                        indexes.AddRange(clientList.Values);
 
                         int cntReadAvailable = 0;
-                        foreach (int kXp in tmp)
+                        foreach (int clientManagementIndex in indexes)
                         {
                             if (cntReadAvailable < 10)
                             {
-                                TCPclientManagement kliente = clientManagement_All[kXp];
-                                if ((kliente != null) && kliente.client.Connected &&
-                                    (kliente.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
+                                TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+                                if ((clientManagement != null) && clientManagement.client.Connected &&
+                                    (clientManagement.remoteStatus != TCPclientManagement.enRemoteStatus.DISCONNECTED))
                                 {
-                                    if ((kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
-                                        (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
+                                    if ((clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
+                                        (clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE))
                                     {
-                                        int availableBytes = kliente.client.Available;
+                                        int availableBytes = clientManagement.client.Available;
 
                                         if (availableBytes > 0)
                                         {
                                             // Reset inactivity count
-                                            kliente.cntInactivity = 0;
+                                            clientManagement.cntInactivity = 0;
                                             // Receive data from the client socket
                                             try
                                             {
-                                                kliente.ResetRecPacket();
-                                                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
-                                                int recv = kliente.client.Receive(kliente.recPacket, 0, 1024, SocketFlags.None);
+                                                clientManagement.ResetRecPacket();
+                                                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_RECEIVE;
+                                                int recv = clientManagement.client.Receive(clientManagement.recPacket, 0, TCPclientManagement.DATA_SIZE, SocketFlags.None);
 
-                                                ProcessRecevedPacket(recv, kXp);
+                                                ProcessRecevedPacket(recv, clientManagementIndex);
                                                 cntReadAvailable++;
                                             }
                                             catch (SocketException se)
                                             {
                                                 // Capture code error
                                                 int errCode = se.ErrorCode;
-                                                FinishForSocketException(kXp, errCode);
+                                                FinishForSocketException(clientManagementIndex, errCode);
                                                 if (this.OnSocketExceptionNotificationEvent != null)
                                                     this.OnSocketExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, se);
                                             }
 
                                             catch (Exception e)
                                             {
-                                                FinishForException(kXp);
+                                                FinishForException(clientManagementIndex);
                                                 if (this.OnExceptionNotificationEvent != null)
                                                     this.OnExceptionNotificationEvent(TCP_IP_Port_Manager.MODULE_NAME, e);
                                             }
 
                                         }//if (availableBytes > 0)
-                                    }//if ((kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
-                                }//if ((kliente != null) && kliente.client.Connected &&
+                                    }//if ((clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) ||
+                                }//if ((clientManagement != null) && clientManagement.client.Connected &&
 
                             }//if (cntReadAvailable < 10)
 
-                        }//foreach (int kXp in tmp)
+                        }//foreach (int clientManagementIndex in indexes)
 
                     }// if ((clientList != null) && (clientList.Count > 0))
                 }
@@ -790,36 +787,36 @@ namespace rensalix
 
         private void ProcessRecevedPacket(int recv, int clientManagementIndex)
         {
-            TCPclientManagement kliente = clientManagement_All[clientManagementIndex];
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
             short dbgLen = 0;
-            Boolean mheadok;
+            Boolean isHeadOk;
             int i = 0;
 
             while (recv > 0)
             {
-                mheadok = false;
+                isHeadOk = false;
 
-                if (kliente.ms_incompleteMessage.Length >= minimalRecBytes)
+                if (clientManagement.ms_incompleteMessage.Length >= minimalRecBytes)
                 {
-                    short bytesNeededtoComplete = (short)(kliente.recMsgLength - (short)kliente.ms_incompleteMessage.Length);
+                    short bytesNeededtoComplete = (short)(clientManagement.recMsgLength - (short)clientManagement.ms_incompleteMessage.Length);
 
                     if (recv >= bytesNeededtoComplete)
                     {
                         // Complete message
-                        kliente.recMsgBytes = new Byte[kliente.recMsgLength];
-                        Buffer.BlockCopy(kliente.ms_incompleteMessage.ToArray(), 0, kliente.recMsgBytes, 0, (int)kliente.ms_incompleteMessage.Length);
-                        Buffer.BlockCopy(kliente.recPacket, 0, kliente.recMsgBytes, (int)kliente.ms_incompleteMessage.Length, bytesNeededtoComplete);
+                        clientManagement.recMsgBytes = new Byte[clientManagement.recMsgLength];
+                        Buffer.BlockCopy(clientManagement.ms_incompleteMessage.ToArray(), 0, clientManagement.recMsgBytes, 0, (int)clientManagement.ms_incompleteMessage.Length);
+                        Buffer.BlockCopy(clientManagement.recPacket, 0, clientManagement.recMsgBytes, (int)clientManagement.ms_incompleteMessage.Length, bytesNeededtoComplete);
 
                         recv -= bytesNeededtoComplete;
                         i += bytesNeededtoComplete;
 
-                        kliente.ms_incompleteMessage = new MemoryStream();
+                        clientManagement.ms_incompleteMessage = new MemoryStream();
                         if (this.cntDebugWr > 0)
                             this.cntDebugWr = 0;
                         if (this.OnDebugMessageEvent != null)
                         {
                             string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                            debugReport += string.Format("'ProcessRecevedPacket': {0} incomplete message completed", kliente.recMsgID);
+                            debugReport += string.Format("'ProcessRecevedPacket': {0} incomplete message completed", clientManagement.recMsgID);
                             debugReport += "\r\n";
                             this.OnDebugMessageEvent(debugReport);
                         }
@@ -827,21 +824,21 @@ namespace rensalix
                     else
                     {
                         //Append packet to incomplete message
-                        string tempo = System.Text.Encoding.ASCII.GetString(kliente.ms_incompleteMessage.ToArray(), 3, 2);
+                        string recMsgID = System.Text.Encoding.ASCII.GetString(clientManagement.ms_incompleteMessage.ToArray(), 3, 2);
 
                         if (this.cntDebugWr > 0)
                             this.cntDebugWr = 0;
-                        kliente.ms_incompleteMessage.Write(kliente.recPacket, 0, recv);
+                        clientManagement.ms_incompleteMessage.Write(clientManagement.recPacket, 0, recv);
 
-                        if (kliente.useAsyncReceiveMethod)
+                        if (clientManagement.useAsyncReceiveMethod)
                             ReceiveData_Start(clientManagementIndex);
                         else
-                            kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
+                            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
 
                         if (this.OnDebugMessageEvent != null)
                         {
                             string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                            debugReport += string.Format("'ProcessRecevedPacket': {0} message still incomplete", tempo);
+                            debugReport += string.Format("'ProcessRecevedPacket': {0} message still incomplete", recMsgID);
                             debugReport += "\r\n";
                             this.OnDebugMessageEvent(debugReport);
                         }
@@ -850,26 +847,26 @@ namespace rensalix
                 }
                 else
                 {
-                    while (!mheadok)
+                    while (!isHeadOk)
                     {
                         // Run forward until head detection
-                        while ((recv > 0) && (kliente.recPacket[i] != 254))
+                        while ((recv > 0) && (clientManagement.recPacket[i] != TCP_Msg_Head.START_BYTE))
                         {
                             recv--;
                             dbgLen++;
-                            kliente.ms_damagedData.WriteByte(kliente.recPacket[i]);
+                            clientManagement.ms_damagedData.WriteByte(clientManagement.recPacket[i]);
                             i++;
                         }
 
                         if (recv >= minimalRecBytes)
                         {
-                            short prnta0 = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(kliente.recPacket, i + 1));   // Message length
+                            short recMsgLength = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(clientManagement.recPacket, i + 1));   // Message length
 
-                            string prntb0 = Encoding.ASCII.GetString(kliente.recPacket, i + 3, 2);            // Message ID
-                            string prntb1 = Encoding.ASCII.GetString(kliente.recPacket, i + 5, 1);            // Message status
-                            string prntb2 = Encoding.ASCII.GetString(kliente.recPacket, i + 6, 4);            // Response status
+                            string recMsgID = Encoding.ASCII.GetString(clientManagement.recPacket, i + 3, 2);            // Message ID
+                            string recStatus = Encoding.ASCII.GetString(clientManagement.recPacket, i + 5, 1);            // Message status
+                            string responseStatus = Encoding.ASCII.GetString(clientManagement.recPacket, i + 6, 4);            // Response status
 
-                            switch (prntb0)
+                            switch (recMsgID)
                             {
                                 case "ID":
                                 case "SW":
@@ -890,65 +887,65 @@ namespace rensalix
                                 case "VW":
                                 case "HW":
                                 case "TN":
-                                    mheadok = true;
+                                    isHeadOk = true;
                                     break;
 
                                 default:
                                     recv--;
                                     dbgLen++;
-                                    kliente.ms_damagedData.WriteByte(kliente.recPacket[i]);
+                                    clientManagement.ms_damagedData.WriteByte(clientManagement.recPacket[i]);
                                     i++;
-                                    mheadok = false;
+                                    isHeadOk = false;
                                     break;
                             }
 
-                            if (mheadok)
+                            if (isHeadOk)
                             {
-                                switch (prntb1)
+                                switch (recStatus)
                                 {
                                     case "0":
                                     case "1":
                                     case "2":
-                                        if (prntb2 != "0000")
+                                        if (responseStatus != "0000")
                                         {
                                             recv--;
                                             dbgLen++;
-                                            kliente.ms_damagedData.WriteByte(kliente.recPacket[i]);
+                                            clientManagement.ms_damagedData.WriteByte(clientManagement.recPacket[i]);
                                             i++;
-                                            mheadok = false;
+                                            isHeadOk = false;
                                         }
                                         break;
                                     default:
                                         recv--;
                                         dbgLen++;
-                                        kliente.ms_damagedData.WriteByte(kliente.recPacket[i]);
+                                        clientManagement.ms_damagedData.WriteByte(clientManagement.recPacket[i]);
                                         i++;
-                                        mheadok = false;
+                                        isHeadOk = false;
                                         break;
                                 }
                             }
 
-                            if (mheadok)
+                            if (isHeadOk)
                             {
-                                kliente.recMsgLength = prnta0;
-                                kliente.recMsgID = prntb0;
-                                kliente.recStatus = prntb1;
+                                clientManagement.recMsgLength = recMsgLength;
+                                clientManagement.recMsgID = recMsgID;
+                                clientManagement.recStatus = recStatus;
 
-                                if (prnta0 > recv)
+                                if (recMsgLength > recv)
                                 {
                                     // Incomplete message
                                     if (this.cntDebugWr > 0)
                                         this.cntDebugWr = 0;
-                                    kliente.ms_incompleteMessage.Write(kliente.recPacket, i, recv);
-                                    if (kliente.useAsyncReceiveMethod)
+                                    clientManagement.ms_incompleteMessage.Write(clientManagement.recPacket, i, recv);
+                                    if (clientManagement.useAsyncReceiveMethod)
                                         ReceiveData_Start(clientManagementIndex);
                                     else
-                                        kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
+                                        clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
 
                                     if (this.OnDebugMessageEvent != null)
                                     {
                                         string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                        debugReport += string.Format("'ProcessRecevedPacket': Incomplete message: {0}", prntb0);
+                                        debugReport += string.Format("'ProcessRecevedPacket': Incomplete message: {0}", recMsgID);
                                         debugReport += "\r\n";
                                         this.OnDebugMessageEvent(debugReport);
                                     }
@@ -965,16 +962,16 @@ namespace rensalix
                             {
                                 recv--;
                                 dbgLen++;
-                                kliente.ms_damagedData.WriteByte(kliente.recPacket[i]);
+                                clientManagement.ms_damagedData.WriteByte(clientManagement.recPacket[i]);
                                 i++;
                             }
                             if (dbgLen > 0)
                             {
                                 dbgLen = 0;
-                                byte[] bytes = kliente.ms_damagedData.ToArray();
-                                kliente.ms_damagedData = new MemoryStream();
+                                byte[] bytes = clientManagement.ms_damagedData.ToArray();
+                                clientManagement.ms_damagedData = new MemoryStream();
                                 if (this.OnDebugEventEvent != null)
-                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, bytes, kliente.remoteKey);
+                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, bytes, clientManagement.remoteKey);
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
@@ -984,23 +981,23 @@ namespace rensalix
                                     this.OnDebugMessageEvent(debugReport);
                                 }
                             }
-                            if (kliente.useAsyncReceiveMethod)
+                            if (clientManagement.useAsyncReceiveMethod)
                                 ReceiveData_Start(clientManagementIndex);
                             else
-                                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
+                                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
                             return;
                         }
-                    }// while (!mheadok)
+                    }// while (!isHeadOk)
 
                     if (dbgLen > 0)
                     {
                         dbgLen = 0;
                         if (this.cntDebugWr > 0)
                             this.cntDebugWr = 0;
-                        byte[] bytes = kliente.ms_damagedData.ToArray();
-                        kliente.ms_damagedData = new MemoryStream();
+                        byte[] bytes = clientManagement.ms_damagedData.ToArray();
+                        clientManagement.ms_damagedData = new MemoryStream();
                         if (this.OnDebugEventEvent != null)
-                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, bytes, kliente.remoteKey);
+                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, bytes, clientManagement.remoteKey);
                         if (this.OnDebugMessageEvent != null)
                         {
                             string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
@@ -1011,33 +1008,33 @@ namespace rensalix
                     } // dbgLen > 0
 
                     // Extract the complete message from the packet
-                    kliente.recMsgBytes = new Byte[kliente.recMsgLength];
-                    Buffer.BlockCopy(kliente.recPacket, i, kliente.recMsgBytes, 0, kliente.recMsgBytes.Length);
-                    recv -= kliente.recMsgLength;
-                    i += kliente.recMsgLength;
+                    clientManagement.recMsgBytes = new Byte[clientManagement.recMsgLength];
+                    Buffer.BlockCopy(clientManagement.recPacket, i, clientManagement.recMsgBytes, 0, clientManagement.recMsgBytes.Length);
+                    recv -= clientManagement.recMsgLength;
+                    i += clientManagement.recMsgLength;
                 }
 
-                if (kliente.recStatus == "2")
+                if (clientManagement.recStatus == "2")
                 {
                     // The event TCP status error
                     if (this.OnDebugEventEvent != null)
-                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_STATUS_ERROR, kliente.recMsgBytes, kliente.remoteKey);
+                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_STATUS_ERROR, clientManagement.recMsgBytes, clientManagement.remoteKey);
                     if (this.OnDebugMessageEvent != null)
                     {
                         string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                        debugReport += string.Format("'ProcessRecevedPacket': {0} response TCP status error", kliente.recMsgID);
+                        debugReport += string.Format("'ProcessRecevedPacket': {0} response TCP status error", clientManagement.recMsgID);
                         debugReport += "\r\n";
                         this.OnDebugMessageEvent(debugReport);
                     }
-                    kliente.ResetRecMessage();
+                    clientManagement.ResetRecMessage();
                 }
-                else if ((kliente.recMsgID == "SW") || (kliente.recMsgID == "IN"))
+                else if ((clientManagement.recMsgID == "SW") || (clientManagement.recMsgID == "IN"))
                 {
-                    short msgLength = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(kliente.recMsgBytes, 1));        // Message length
+                    short msgLength = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(clientManagement.recMsgBytes, 1));        // Message length
                     if (msgLength >= 17)  // Checking length - minimum lenght 17
                     {
                         byte[] responseMsgHead = new byte[7];
-                        Buffer.BlockCopy(kliente.recMsgBytes, 10, responseMsgHead, 0, responseMsgHead.Length);
+                        Buffer.BlockCopy(clientManagement.recMsgBytes, 10, responseMsgHead, 0, responseMsgHead.Length);
                         Boolean isP1HeadOk = ValidateMsgHead(responseMsgHead);
 
                         if (!isP1HeadOk || (responseMsgHead[4] == 2))
@@ -1049,11 +1046,11 @@ namespace rensalix
                             {
                                 // The event P1 head error
                                 if (this.OnDebugEventEvent != null)
-                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.HEAD_ERROR, kliente.recMsgBytes, kliente.remoteKey);
+                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.HEAD_ERROR, clientManagement.recMsgBytes, clientManagement.remoteKey);
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': {0} response head error", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket': {0} response head error", clientManagement.recMsgID);
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
@@ -1062,16 +1059,16 @@ namespace rensalix
                             {
                                 // The event P1 status error
                                 if (this.OnDebugEventEvent != null)
-                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.STATUS_ERROR, kliente.recMsgBytes, kliente.remoteKey);
+                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.STATUS_ERROR, clientManagement.recMsgBytes, clientManagement.remoteKey);
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': {0} response status error", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket': {0} response status error", clientManagement.recMsgID);
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
                             }
-                            kliente.ResetRecMessage();
+                            clientManagement.ResetRecMessage();
                         }
                         else
                         {
@@ -1083,42 +1080,42 @@ namespace rensalix
 
                             if (recMsg_LL_TLGRM_byte + 10 == msgLength)
                             {
-                                for (; recMsg_ix_byte < (10 + kliente.recMsgBytes[11] - 1); recMsg_ix_byte++)
+                                for (; recMsg_ix_byte < (10 + clientManagement.recMsgBytes[11] - 1); recMsg_ix_byte++)
                                 {
-                                    checkParity += kliente.recMsgBytes[recMsg_ix_byte];
+                                    checkParity += clientManagement.recMsgBytes[recMsg_ix_byte];
                                 }
                                 checkParity = (byte)(checkParity % 256);
-                                if (checkParity != kliente.recMsgBytes[recMsg_ix_byte])
+                                if (checkParity != clientManagement.recMsgBytes[recMsg_ix_byte])
                                 {
                                     // The event P1 parity error
                                     if (this.OnDebugEventEvent != null)
-                                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CRC_ERROR, kliente.recMsgBytes, kliente.remoteKey);
+                                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CRC_ERROR, clientManagement.recMsgBytes, clientManagement.remoteKey);
 
                                     if (this.OnDebugMessageEvent != null)
                                     {
                                         string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                        debugReport += string.Format("'ProcessRecevedPacket': {0} response parity error", kliente.recMsgID);
+                                        debugReport += string.Format("'ProcessRecevedPacket': {0} response parity error", clientManagement.recMsgID);
                                         debugReport += "\r\n";
                                         this.OnDebugMessageEvent(debugReport);
                                     }
 
-                                    kliente.ResetRecMessage();
-                                } // checkParity != kliente.recMsgBytes[recMsg_ix_byte]
+                                    clientManagement.ResetRecMessage();
+                                } // checkParity != clientManagement.recMsgBytes[recMsg_ix_byte]
                             }
                             else
                             {
                                 // The event damaged data
                                 if (this.OnDebugEventEvent != null)
-                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
+                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
 
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': {0} response packet length error", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket': {0} response packet length error", clientManagement.recMsgID);
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
-                                kliente.ResetRecMessage();
+                                clientManagement.ResetRecMessage();
                             } 
                         }
                     } // if (msgLength >= 17)
@@ -1126,57 +1123,57 @@ namespace rensalix
                     {
                         // The event damaged data
                         if (this.OnDebugEventEvent != null)
-                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
+                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
                         if (this.OnDebugMessageEvent != null)
                         {
                             string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                            debugReport += string.Format("'ProcessRecevedPacket': {0} response packet length error", kliente.recMsgID);
+                            debugReport += string.Format("'ProcessRecevedPacket': {0} response packet length error", clientManagement.recMsgID);
                             debugReport += "\r\n";
                             this.OnDebugMessageEvent(debugReport);
                         }
-                        kliente.ResetRecMessage();
+                        clientManagement.ResetRecMessage();
                     }
                 }
 
-                switch (kliente.remoteStatus)
+                switch (clientManagement.remoteStatus)
                 {
                     case TCPclientManagement.enRemoteStatus.CONNECTING:
-                        switch (kliente.recMsgID)
+                        switch (clientManagement.recMsgID)
                         {
                             case "ID":  // response comes from the remote client after receiving the request ID
-                                string msgData = Encoding.ASCII.GetString(kliente.recMsgBytes, 10, kliente.recMsgLength - 10);
+                                string msgData = Encoding.ASCII.GetString(clientManagement.recMsgBytes, 10, clientManagement.recMsgLength - 10);
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0} | Data: {1}", kliente.recMsgID, msgData);
+                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0} | Data: {1}", clientManagement.recMsgID, msgData);
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
                                 // With the ID from remote peer, build CL request
                                 TCP_RequestMsg connectRequest = new TCP_RequestMsg("CL");
-                                kliente.sendRequest.sendBytes = connectRequest.GetBytes();
+                                clientManagement.sendRequest.sendBytes = connectRequest.GetBytes();
                                 if (this.OnDebugEventEvent != null)
-                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_MESSAGE_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
-                                kliente.ResetRecMessage();
+                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_MESSAGE_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
+                                clientManagement.ResetRecMessage();
 
-                                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
-                                SendRequest_Async(clientList[kliente.remoteKey]);
+                                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
+                                SendRequest_Async(clientList[clientManagement.remoteKey]);
                                 return;
 
                             case "CL":    // response comes remote client after receiving the CL request
-                                TCP_Response_CL connResponse = new TCP_Response_CL(kliente.recMsgBytes);
-                                kliente.remoteStatus = TCPclientManagement.enRemoteStatus.CONNECTED;
-                                kliente.systemType = connResponse.connectList[0].systemType;
-                                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.AWAITING_RESPONSE_RECEIVED;
+                                TCP_Response_CL connResponse = new TCP_Response_CL(clientManagement.recMsgBytes);
+                                clientManagement.remoteStatus = TCPclientManagement.enRemoteStatus.CONNECTED;
+                                clientManagement.systemType = connResponse.connectList[0].systemType;
+                                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.AWAITING_RESPONSE_RECEIVED;
                                 // Return connectList to the user
-                                if (kliente.sendRequest.GetConnectList_Callback != null)
-                                    kliente.sendRequest.GetConnectList_Callback(kliente.remoteKey, connResponse.connectList, TCP_Globals.enConnectResponseEvents.COMPLETED, 0);
+                                if (clientManagement.sendRequest.GetConnectList_Callback != null)
+                                    clientManagement.sendRequest.GetConnectList_Callback(clientManagement.remoteKey, connResponse.connectList, TCP_Globals.enConnectResponseEvents.COMPLETED, 0);
                                 if (this.OnDebugEventEvent != null)
-                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_MESSAGE_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
+                                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_MESSAGE_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", clientManagement.recMsgID);
                                     debugReport += "\r\n" + '\t';
                                     debugReport += string.Format("'ProcessRecevedPacket': Site name: {0}, System type: {1}, Address: {2}",
                                                                                                 connResponse.connectList[0].systemName,
@@ -1185,7 +1182,7 @@ namespace rensalix
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
-                                kliente.ResetRecMessage();
+                                clientManagement.ResetRecMessage();
                                 break;
 
                             case "XX":
@@ -1195,7 +1192,7 @@ namespace rensalix
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket' (Connecting): Received message ID: {0}", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket' (Connecting): Received message ID: {0}", clientManagement.recMsgID);
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
@@ -1205,7 +1202,7 @@ namespace rensalix
                         break;
 
                     case TCPclientManagement.enRemoteStatus.CONNECTED:
-                        switch (kliente.recMsgID)
+                        switch (clientManagement.recMsgID)
                         {
                             case "XX":
                                 break;
@@ -1226,7 +1223,7 @@ namespace rensalix
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", clientManagement.recMsgID);
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
@@ -1234,22 +1231,22 @@ namespace rensalix
                                 break;
 
                             case "ER":
-                                string msgData = Encoding.ASCII.GetString(kliente.recMsgBytes, 10, kliente.recMsgLength - 10);
+                                string msgData = Encoding.ASCII.GetString(clientManagement.recMsgBytes, 10, clientManagement.recMsgLength - 10);
 
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", clientManagement.recMsgID);
                                     debugReport += "\r\n";
                                     debugReport += '\t' + msgData;
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
-                                if ((kliente.sendRequest != null) && (kliente.sendRequest.messageID == "CN"))
+                                if ((clientManagement.sendRequest != null) && (clientManagement.sendRequest.messageID == "CN"))
                                 {
-                                    if (kliente.sendRequest.AsyncResponse_Callback != null)
-                                        kliente.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_COMPLETED, kliente.recMsgBytes, 0, kliente.remoteKey, kliente.sendRequest.state));
-                                    RemoveClient(kliente.remoteKey);
+                                    if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                                        clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_COMPLETED, clientManagement.recMsgBytes, 0, clientManagement.remoteKey, clientManagement.sendRequest.state));
+                                    RemoveClient(clientManagement.remoteKey);
                                     return;
                                 }
                                 else
@@ -1264,7 +1261,7 @@ namespace rensalix
                                 if (this.OnDebugMessageEvent != null)
                                 {
                                     string debugReport = "Debug from lib. module name: TCP_IP_Port" + "\r\n" + '\t';
-                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", kliente.recMsgID);
+                                    debugReport += string.Format("'ProcessRecevedPacket': Received message ID: {0}", clientManagement.recMsgID);
                                     debugReport += "\r\n";
                                     this.OnDebugMessageEvent(debugReport);
                                 }
@@ -1272,26 +1269,26 @@ namespace rensalix
                                 break;
                         }
                         break;
-                }// switch (kliente.remoteStatus)
+                }// switch (clientManagement.remoteStatus)
             }
             if (this.cntDebugWr >= 10)
                 this.cntDebugWr = 0;
 
-            if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.AWAITING_RESPONSE_RECEIVED)
+            if (clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.AWAITING_RESPONSE_RECEIVED)
             {
-                kliente.ResetSendRequest();
-                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                clientManagement.ResetSendRequest();
+                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
             }
-            else if (kliente.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE)
+            else if (clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.WAIT_RECEIVE)
             {
-                if (kliente.sendRequest == null)
+                if (clientManagement.sendRequest == null)
                 {
-                    kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                    clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
                 }
-                else if (kliente.useAsyncReceiveMethod)
+                else if (clientManagement.useAsyncReceiveMethod)
                     ReceiveData_Start(clientManagementIndex);
                 else
-                    kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
+                    clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.WAIT_DATA_AVAILABLE;
             }
 
         }// private void ProcessRecevedPacket(int recv, int clientManagementIndex)
@@ -1322,152 +1319,152 @@ namespace rensalix
 
         private void ProcessReceivedMessage(int clientManagementIndex)
         {
-            TCPclientManagement kliente = clientManagement_All[clientManagementIndex];
-            if ((kliente.sendRequest != null) && (kliente.sendRequest.messageID == kliente.recMsgID))
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+            if ((clientManagement.sendRequest != null) && (clientManagement.sendRequest.messageID == clientManagement.recMsgID))
             {
-                if (kliente.recMsgID == "SW" && kliente.sendRequest.msgFunction != kliente.recMsgBytes[16])
+                if (clientManagement.recMsgID == "SW" && clientManagement.sendRequest.msgFunction != clientManagement.recMsgBytes[16])
                 {
                     if (this.OnDebugEventEvent != null)
-                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_MESSAGE_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
-                    if ((kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED) && (this.OnAsyncTCPmessageReceivedEvent != null))
+                        this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_MESSAGE_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
+                    if ((clientManagement.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED) && (this.OnAsyncTCPmessageReceivedEvent != null))
                     {
                         // This request was 'dispatched' from remote client (probably in a multi-user environment)
-                        this.OnAsyncTCPmessageReceivedEvent(kliente.recMsgBytes, kliente.remoteKey);
+                        this.OnAsyncTCPmessageReceivedEvent(clientManagement.recMsgBytes, clientManagement.remoteKey);
                     }
 
-                    kliente.ResetRecMessage();
-                    kliente.cntInactivity = 0;
+                    clientManagement.ResetRecMessage();
+                    clientManagement.cntInactivity = 0;
                     return;
                 }
 
-                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.AWAITING_RESPONSE_RECEIVED;
-                switch (kliente.recMsgID)
+                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.AWAITING_RESPONSE_RECEIVED;
+                switch (clientManagement.recMsgID)
                 {
                     case "IN":
                         if (this.OnDebugEventEvent != null)
-                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.INTERNAL_MESSAGE_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
+                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.INTERNAL_MESSAGE_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
                         break;
                     default:
                         if (this.OnDebugEventEvent != null)
-                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_MESSAGE_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
+                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_MESSAGE_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
                         break;
                 }
                 // Async method sends a specific request and waits for the response received
-                if (kliente.sendRequest.AsyncResponse_Callback != null)
-                    kliente.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_COMPLETED, kliente.recMsgBytes, 0, kliente.remoteKey, kliente.sendRequest.state));
-            }// if ((kliente.sendRequest != null) && (kliente.sendRequest.messageID == kliente.recMsgID))
+                if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                    clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_COMPLETED, clientManagement.recMsgBytes, 0, clientManagement.remoteKey, clientManagement.sendRequest.state));
+            }// if ((clientManagement.sendRequest != null) && (clientManagement.sendRequest.messageID == clientManagement.recMsgID))
             else
             {
                 if (this.OnDebugEventEvent != null)
-                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_MESSAGE_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
-                if ((kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED) && (this.OnAsyncTCPmessageReceivedEvent != null))
+                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.TCP_MESSAGE_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
+                if ((clientManagement.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTED) && (this.OnAsyncTCPmessageReceivedEvent != null))
                 {
                     // This request was 'dispatched' from remote client (probably in a multi-user environment)
-                    this.OnAsyncTCPmessageReceivedEvent(kliente.recMsgBytes, kliente.remoteKey);
+                    this.OnAsyncTCPmessageReceivedEvent(clientManagement.recMsgBytes, clientManagement.remoteKey);
                 }
             }
 
-            kliente.ResetRecMessage();
-            kliente.cntInactivity = 0;
+            clientManagement.ResetRecMessage();
+            clientManagement.cntInactivity = 0;
         }// private void ProcessReceivedMessage(int clientManagementIndex)
 
         #endregion
         public void ExecuteDisconnect(string remoteKey)
         {
-            TCPclientManagement kliente = GetClientManagement(remoteKey);
-            if (kliente.client.Connected)
+            TCPclientManagement clientManagement = GetClientManagement(remoteKey);
+            if (clientManagement.client.Connected)
             {
-                kliente.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
-                kliente.client.Shutdown(SocketShutdown.Both);
-                kliente.client.Close();
-                if (kliente.sendRequest != null)
+                clientManagement.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
+                clientManagement.client.Shutdown(SocketShutdown.Both);
+                clientManagement.client.Close();
+                if (clientManagement.sendRequest != null)
                 {
-                    if ((kliente.recMsgID == "DC") && (kliente.sendRequest.messageID == kliente.recMsgID))
+                    if ((clientManagement.recMsgID == "DC") && (clientManagement.sendRequest.messageID == clientManagement.recMsgID))
                     {
                         // The event disconnect response completed
-                        if (kliente.sendRequest.AsyncResponse_Callback != null)
-                            kliente.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_COMPLETED, kliente.recMsgBytes, 0, kliente.remoteKey, kliente.sendRequest.state));
+                        if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                            clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.RESPONSE_COMPLETED, clientManagement.recMsgBytes, 0, clientManagement.remoteKey, clientManagement.sendRequest.state));
                         if (this.OnDebugEventEvent != null)
-                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_MESSAGE_RECEIVED, kliente.recMsgBytes, kliente.remoteKey);
+                            this.OnDebugEventEvent(TCP_Globals.enDebugEvents.RESPONSE_MESSAGE_RECEIVED, clientManagement.recMsgBytes, clientManagement.remoteKey);
                     }
                     else
                     {
                         // The event close in progress
-                        if (kliente.sendRequest.AsyncResponse_Callback != null)
-                            kliente.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.REQUEST_CANCELLED_FOR_NOT_CONNECTED, null, 0, kliente.remoteKey, kliente.sendRequest.state));
+                        if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                            clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.REQUEST_CANCELLED_FOR_NOT_CONNECTED, null, 0, clientManagement.remoteKey, clientManagement.sendRequest.state));
                     }
-                    kliente.ResetSendRequest();
+                    clientManagement.ResetSendRequest();
                 }
                 if (this.OnClientShutdownEvent != null)
-                    this.OnClientShutdownEvent(kliente.remoteKey);
-                kliente.ResetRecMessage();
-                kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                    this.OnClientShutdownEvent(clientManagement.remoteKey);
+                clientManagement.ResetRecMessage();
+                clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
                 // The event client closed
                 if (this.OnDebugEventEvent != null)
-                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CLOSED, null, kliente.remoteKey);
+                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CLOSED, null, clientManagement.remoteKey);
             }
         }
 
         private void FinishForSocketException(int clientManagementIndex, int errCode)
         {
-            TCPclientManagement kliente = clientManagement_All[clientManagementIndex];
-            kliente.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
-            kliente.client.Shutdown(SocketShutdown.Both);
-            kliente.client.Close();
-            if (kliente.sendRequest != null)
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+            clientManagement.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
+            clientManagement.client.Shutdown(SocketShutdown.Both);
+            clientManagement.client.Close();
+            if (clientManagement.sendRequest != null)
             {
-                if (kliente.sendRequest.AsyncResponse_Callback != null)
-                    kliente.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.SOCKET_ERROR_DETECTED, null, errCode, kliente.remoteKey, kliente.sendRequest.state));
-                kliente.ResetSendRequest();
+                if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                    clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.SOCKET_ERROR_DETECTED, null, errCode, clientManagement.remoteKey, clientManagement.sendRequest.state));
+                clientManagement.ResetSendRequest();
             }
             if (this.OnClientShutdownEvent != null)
-                this.OnClientShutdownEvent(kliente.remoteKey);
-            kliente.ResetRecMessage();
-            kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                this.OnClientShutdownEvent(clientManagement.remoteKey);
+            clientManagement.ResetRecMessage();
+            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
             // The event client closed
             if (this.OnDebugEventEvent != null)
-                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CLOSED, null, kliente.remoteKey);
+                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CLOSED, null, clientManagement.remoteKey);
         }
 
         private void FinishForException(int clientManagementIndex)
         {
-            TCPclientManagement kliente = clientManagement_All[clientManagementIndex];
-            kliente.client.Shutdown(SocketShutdown.Both);
-            kliente.client.Close();
-            if (kliente.sendRequest != null)
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
+            clientManagement.client.Shutdown(SocketShutdown.Both);
+            clientManagement.client.Close();
+            if (clientManagement.sendRequest != null)
             {
-                if ((kliente.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTING) && (kliente.sendRequest.GetConnectList_Callback != null))
+                if ((clientManagement.remoteStatus == TCPclientManagement.enRemoteStatus.CONNECTING) && (clientManagement.sendRequest.GetConnectList_Callback != null))
                 {
-                    kliente.sendRequest.GetConnectList_Callback(kliente.remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_EXCEPTION, 0);
+                    clientManagement.sendRequest.GetConnectList_Callback(clientManagement.remoteKey, null, TCP_Globals.enConnectResponseEvents.FAILED_FOR_EXCEPTION, 0);
                 }
-                else if (kliente.sendRequest.AsyncResponse_Callback != null)
-                    kliente.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.EXCEPTION_DETECTED, null, 0, kliente.remoteKey, kliente.sendRequest.state));
-                kliente.ResetSendRequest();
+                else if (clientManagement.sendRequest.AsyncResponse_Callback != null)
+                    clientManagement.sendRequest.AsyncResponse_Callback(new TCPasyncResult(TCP_Globals.enResponseEvents.EXCEPTION_DETECTED, null, 0, clientManagement.remoteKey, clientManagement.sendRequest.state));
+                clientManagement.ResetSendRequest();
             }
             if (this.OnClientShutdownEvent != null)
-                this.OnClientShutdownEvent(kliente.remoteKey);
-            kliente.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
-            kliente.ResetRecMessage();
-            kliente.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
+                this.OnClientShutdownEvent(clientManagement.remoteKey);
+            clientManagement.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
+            clientManagement.ResetRecMessage();
+            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.INACTIVE;
             // The event client closed
             if (this.OnDebugEventEvent != null)
-                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CLOSED, null, kliente.remoteKey);
+                this.OnDebugEventEvent(TCP_Globals.enDebugEvents.CLIENT_CLOSED, null, clientManagement.remoteKey);
         }
 
         private void DiscardIncompleteMessage(int clientManagementIndex)
         {
-            TCPclientManagement kliente = clientManagement_All[clientManagementIndex];
+            TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
 
-            if (kliente.ms_incompleteMessage.Length > 0)
+            if (clientManagement.ms_incompleteMessage.Length > 0)
             {
-                byte[] bytes = kliente.ms_incompleteMessage.ToArray();
-                kliente.ms_incompleteMessage = new MemoryStream();
+                byte[] bytes = clientManagement.ms_incompleteMessage.ToArray();
+                clientManagement.ms_incompleteMessage = new MemoryStream();
                 // The event discarded damaged message
                 if (this.OnDebugEventEvent != null)
-                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, bytes, kliente.remoteKey);
+                    this.OnDebugEventEvent(TCP_Globals.enDebugEvents.DAMAGED_DATA_RECEIVED, bytes, clientManagement.remoteKey);
                 if (this.cntDebugWr > 0)
                     this.cntDebugWr = 0;
-                kliente.ResetRecMessage();
+                clientManagement.ResetRecMessage();
             }
         }
 
@@ -1499,10 +1496,10 @@ namespace rensalix
                 if (inputSendRequestIndexesList.Count > 0)
                 {
                     int requestsSent = 0;
-                    List<int> TOFU_swap_of_memory = new List<int>();
+                    List<int> indexes = new List<int>();
                     lock (inputSendRequestLock)
-                        TOFU_swap_of_memory.AddRange(inputSendRequestIndexesList);
-                    foreach (int i in TOFU_swap_of_memory)
+                        indexes.AddRange(inputSendRequestIndexesList);
+                    foreach (int i in indexes)
                     {
                         TCPinputSendRequest inSendRequest = inputSendRequestBuffer[i];
                         if (inSendRequest != null)
@@ -1517,17 +1514,17 @@ namespace rensalix
                                 {
                                     // Extract data from the input send request
                                     int clientManagementIndex = clientList[remoteKey];
-                                    TCPclientManagement klient = clientManagement_All[clientManagementIndex];
+                                    TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
                                     // If there is no pending request to be send, then use the input send request to 'create' a new one and send it
-                                    if ((klient.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) && (klient.sendRequest == null))
+                                    if ((clientManagement.sendReceiveStatus == TCPclientManagement.enSendRecStatus.INACTIVE) && (clientManagement.sendRequest == null))
                                     {
                                         if (requestsSent < 5)
                                         {
                                             byte[] sendBytes = inSendRequest.sendBytes;
                                             TCPsendRequest sendRequest = new TCPsendRequest(sendBytes, AsyncResponse_Callback, state);
 
-                                            klient.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
-                                            klient.sendRequest = sendRequest;
+                                            clientManagement.sendReceiveStatus = TCPclientManagement.enSendRecStatus.SENDING;
+                                            clientManagement.sendRequest = sendRequest;
                                             // Send request to the client asynchronously
                                             SendRequest_Async(clientManagementIndex);
                                             requestsSent++;
@@ -1559,9 +1556,9 @@ namespace rensalix
                             lock (inputSendRequestLock)
                                 inputSendRequestIndexesList.Remove(i);
                         }
-                    }//foreach (int i in TOFU_swap_of_memory)
-                    TOFU_swap_of_memory.Clear();
-                    TOFU_swap_of_memory = null;
+                    }//foreach (int i in indexes)
+                    indexes.Clear();
+                    indexes = null;
                 } // Count > 0
 
                 // Pause for a while
