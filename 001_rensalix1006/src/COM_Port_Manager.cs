@@ -66,7 +66,7 @@ namespace rensalix
         private int _iResponseDelay;
 
         private SerialPort _COMport = new SerialPort();
-        private Stream _SafeBazeStream;
+        private Stream _baseStream;
         private struct s_ReceivingBuffer
         {
             public s_ReceivingBuffer(enRecBuffStatus status)
@@ -178,8 +178,8 @@ namespace rensalix
             {
                 if (_COMport.IsOpen)
                     _COMport.Close();
-                else if (_SafeBazeStream != null)
-                    GC.SuppressFinalize(_SafeBazeStream);
+                else if (_baseStream != null)
+                    GC.SuppressFinalize(_baseStream);
 
                 _COMport.BaudRate = int.Parse(_baudRate);
                 _COMport.DataBits = int.Parse(_dataBits);
@@ -193,7 +193,7 @@ namespace rensalix
                 this.cntBrokenResponse = 0;
 
                 _COMport.Open();
-                _SafeBazeStream = _COMport.BaseStream;
+                _baseStream = _COMport.BaseStream;
 
                 if (this.OnCOMportOpened != null)
                     this.OnCOMportOpened();
@@ -257,7 +257,7 @@ namespace rensalix
                 {
                     if (this.sendRequest != null)
                     {
-                        _COMport.Write(sendRequest.sendBytes, 0, (int)sendRequest.sendBytes[1]);
+                        _COMport.Write(sendRequest.sendBytes, 0, sendRequest.sendBytes[Msg_Head.NUMBER_OF_BYTES_PLACE]);
                         this.sendReceiveStatus = enSendRecStatus.WAIT_RECEIVE;
 
                         if (this.OnDebugEvent != null)
@@ -379,7 +379,7 @@ namespace rensalix
         }
         private bool CheckForStartByte(byte recByte)
         {
-            if (recByte == 255)
+            if (recByte == Msg_Head.START_BYTE)
             {
                 this._tmrReceveTimeout.Stop();
 
@@ -419,11 +419,11 @@ namespace rensalix
                                     recByte = (byte)this._COMport.ReadByte();
                                     receivedBytesCount--;
 
-                                    if (recByte == 255)
+                                    if (recByte == Msg_Head.START_BYTE)
                                     {
                                         recBuff.memStream.WriteByte(recByte);
                                         recBuff.status = enRecBuffStatus.NUMB_OF_BYTES_WAITING;
-                                        _tmrReceveTimeout.Interval = (double)(_iResponseDelay >> 1);
+                                        _tmrReceveTimeout.Interval = _iResponseDelay >> 1;
                                         _tmrReceveTimeout.Start();
                                     }
                                     else
@@ -448,7 +448,7 @@ namespace rensalix
                                         else
                                         {
                                             recBuff = new s_ReceivingBuffer(enRecBuffStatus.STARTBYTE_WAITING);
-                                            ms_redundantData.WriteByte(255);
+                                            ms_redundantData.WriteByte(Msg_Head.START_BYTE);
                                             ms_redundantData.WriteByte(recByte);
                                             _tmrReceveTimeout.Stop();
                                         }
@@ -503,7 +503,7 @@ namespace rensalix
                                     receivedBytesCount--;
                                     if (!CheckForStartByte(recByte))
                                     {
-                                        if (recByte <= 2)
+                                        if (recByte <= Msg_Head.STATUS_ERROR)
                                         {
                                             recBuff.memStream.WriteByte(recByte);
                                             recBuff.expectingBytes -= 1;
@@ -528,7 +528,7 @@ namespace rensalix
                                     receivedBytesCount--;
                                     if (!CheckForStartByte(recByte))
                                     {
-                                        if (recByte == 1)
+                                        if (recByte == Msg_Head.FRAME_CONTROL)
                                         {
                                             recBuff.memStream.WriteByte(recByte);
                                             recBuff.status = enRecBuffStatus.FUNCTION_WAITING;
@@ -583,7 +583,7 @@ namespace rensalix
 
                                         byte[] received = recBuff.memStream.ToArray();
 
-                                        if (sendRequest != null && received.Length == sendRequest.sendBytes[1])
+                                        if (sendRequest != null && received.Length == sendRequest.sendBytes[Msg_Head.NUMBER_OF_BYTES_PLACE])
                                         {
                                             isEcho = true;
                                             for (int i = 0; i < received.Length; i++)
@@ -598,22 +598,22 @@ namespace rensalix
 
                                         if (!isEcho)
                                         {
-                                            if (received[4] == 2)
+                                            if (received[Msg_Head.STATUS_PLACE] == Msg_Head.STATUS_ERROR)
                                             {
                                                 if (this.OnDebugEvent != null)
                                                     this.OnDebugEvent(COM_Globals.enDebugEvents.STATUS_ERROR, received);
                                             }
                                             else
                                             {
-                                                int crcc = 0;
+                                                int checkSum = 0;
                                                 for (int i = 0; i < received.Length - 1; i++)
                                                 {
-                                                    crcc += received[i];
+                                                    checkSum += received[i];
                                                 }
 
-                                                crcc = crcc % 256;
+                                                checkSum = checkSum % 256;
 
-                                                if (crcc == received[received.Length - 1])
+                                                if (checkSum == received[received.Length - 1])
                                                 {
                                                     if (cntDebugWr > INPUT_SEND_REQUEST_BUFFER_MAX_LENGHT)
                                                     {
@@ -624,7 +624,7 @@ namespace rensalix
 
                                                     if (sendRequest != null)
                                                     {
-                                                        if (sendRequest.responseFunction == received[6])
+                                                        if (sendRequest.responseFunction == received[Msg_Head.FUNCTION_PLACE])
                                                         {
                                                             _tmrResponseTimeout.Stop();
                                                             if (this.sendRequest.Response_Callback != null)
@@ -728,8 +728,8 @@ namespace rensalix
             {
                 if (_COMport.IsOpen)
                     _COMport.Close();
-                else if (_SafeBazeStream != null)
-                    GC.SuppressFinalize(_SafeBazeStream);
+                else if (_baseStream != null)
+                    GC.SuppressFinalize(_baseStream);
             }
             catch (IOException)
             { }
@@ -757,8 +757,8 @@ namespace rensalix
                     return true;
                 else
                 {
-                    if (_SafeBazeStream != null)
-                        GC.SuppressFinalize(_SafeBazeStream);
+                    if (_baseStream != null)
+                        GC.SuppressFinalize(_baseStream);
                     return false;
                 }
             }
@@ -830,12 +830,12 @@ namespace rensalix
                                 while ((this.inputSendRequestIndexesList != null) && (this.inputSendRequestIndexesList.Count > 0))
                                 {
                                     int index = this.inputSendRequestIndexesList[0];
-                                    COMinputSendRequest ccommand = this.inputSendRequestBuffer[index];
+                                    COMinputSendRequest inputSendRequest = this.inputSendRequestBuffer[index];
                                     this.inputSendRequestBuffer[index] = null;
                                     this.inputSendRequestIndexesList.RemoveAt(0);
-                                    if (ccommand != null)
-                                        if (ccommand.Response_Callback != null)
-                                            ccommand.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, ccommand.state);
+                                    if (inputSendRequest != null)
+                                        if (inputSendRequest.Response_Callback != null)
+                                            inputSendRequest.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, inputSendRequest.state);
                                 }
                             }
                             this.disconnectRequest = false;
@@ -906,16 +906,16 @@ namespace rensalix
                         while (this.inputSendRequestIndexesList != null && this.inputSendRequestIndexesList.Count > 0)
                         {
                             int index = this.inputSendRequestIndexesList[0];
-                            COMinputSendRequest ccommand = this.inputSendRequestBuffer[index];
+                            COMinputSendRequest inputSendRequest = this.inputSendRequestBuffer[index];
                             this.inputSendRequestBuffer[index] = null;
                             this.inputSendRequestIndexesList.RemoveAt(0);
-                            if (ccommand != null)
-                                if (ccommand.Response_Callback != null)
-                                    ccommand.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, ccommand.state);
+                            if (inputSendRequest != null)
+                                if (inputSendRequest.Response_Callback != null)
+                                    inputSendRequest.Response_Callback(COM_Globals.enResponseEvent.REQUEST_CANCELLED_FOR_DISCONNECT, null, String.Empty, inputSendRequest.state);
                         }
                     }
                 }
-                Thread.Sleep(INPUT_SEND_REQUEST_BUFFER_MAX_LENGHT);
+                Thread.Sleep(10);
             }
         }
         private bool SaveInputSendRequest(COMinputSendRequest inputSendRequest)

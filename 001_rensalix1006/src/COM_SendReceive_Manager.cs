@@ -212,7 +212,7 @@ namespace rensalix
             }
 
             byte[] sendMsg = MyFunctions.GetSWmessageBytes (
-                (byte)address, 
+                address, 
                 function, 
                 loadData
             );
@@ -256,7 +256,7 @@ namespace rensalix
             }
 
             byte[] sendMsg = MyFunctions.GetSWmessageBytes_Old (
-                (byte)address, 
+                address, 
                 function, 
                 loadData
             );
@@ -302,7 +302,7 @@ namespace rensalix
             if (responseEvent == COM_Globals.enResponseEvent.RESPONSE_COMPLETED) {
                 if (responseData != null) {
 
-                    byte responseFunction = responseData [6];
+                    byte responseFunction = responseData [Msg_Head.FUNCTION_PLACE];
 
                     switch (responseFunction) {
 
@@ -505,7 +505,7 @@ namespace rensalix
             if (responseEvent == COM_Globals.enResponseEvent.RESPONSE_COMPLETED) {
                 if (responseData != null) {
 
-                    byte responseFunction = responseData [6];
+                    byte responseFunction = responseData [Msg_Head.FUNCTION_PLACE];
 
                     switch (responseFunction) {
 

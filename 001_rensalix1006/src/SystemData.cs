@@ -125,7 +125,7 @@ namespace rensalix {
     public Int16 irradiation;
 
     public SystemData(byte[] msgBytes) {
-      byte numberOfBytes = msgBytes[(int)Msg_Head.NUMBER_OF_BYTES_PLACE];
+      byte numberOfBytes = msgBytes[Msg_Head.NUMBER_OF_BYTES_PLACE];
       int i = Msg_Head.BYTES_NUMBER;
       systemVoltage = IPAddress.NetworkToHostOrder(
         BitConverter.ToInt16(

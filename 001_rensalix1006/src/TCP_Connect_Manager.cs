@@ -381,7 +381,7 @@ namespace rensalix
                         {
                             case TCP_Msg_Head.MSG_ID_SENDANDWAIT:
                                 tcpRespSW = new TCP_Response_SW_IN(asyncResult.responseData);
-                                if (tcpRespSW.bytesData[6] == 9)
+                                if (tcpRespSW.bytesData[Msg_Head.FUNCTION_PLACE] == 9)
                                 {
                                     recvWelcomeMsg = new ResponseMsg_9(tcpRespSW.bytesData);
                                     if (recvWelcomeMsg.passwordOK > 0)

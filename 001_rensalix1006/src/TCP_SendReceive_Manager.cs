@@ -142,7 +142,7 @@ namespace rensalix
                             case "SW":
                                 TCP_Response_SW_IN tcpResponse_SW = new TCP_Response_SW_IN(asyncResult.responseData);
 
-                                switch (tcpResponse_SW.bytesData[6])
+                                switch (tcpResponse_SW.bytesData[Msg_Head.FUNCTION_PLACE])
                                 {
                                     case 0:
                                         ResponseMsg_0 responseMsg_0 = new ResponseMsg_0(tcpResponse_SW.bytesData);
@@ -292,7 +292,7 @@ namespace rensalix
                             case "SW":
                                 TCP_Response_SW_IN tcpResponse_SW = new TCP_Response_SW_IN(asyncResult.responseData);
 
-                                switch (tcpResponse_SW.bytesData[6])
+                                switch (tcpResponse_SW.bytesData[Msg_Head.FUNCTION_PLACE])
                                 {
                                     case 60:
                                         ResponseMsg_60_Old responseMsg_60 = new ResponseMsg_60_Old(tcpResponse_SW.bytesData);

@@ -112,7 +112,7 @@ namespace rensalix
                 {
                     if (responseData != null)
                     {
-                        byte function = responseData[6];
+                        byte function = responseData[Msg_Head.FUNCTION_PLACE];
 
                         switch (function)
                         {
@@ -230,7 +230,7 @@ namespace rensalix
                 {
                     if (responseData != null)
                     {
-                        byte function = responseData[6];
+                        byte function = responseData[Msg_Head.FUNCTION_PLACE];
 
                         switch (function)
                         {
