@@ -152,8 +152,8 @@ namespace powcli
                         {
                             Program.generalStatus = Program.enGeneralStatus.OPENING_TCP_CONNECTION;
                             this.connectStep = enConnectSteps.OPENING_TCP_CONNECTION;
-                            Socket socket1 = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                            manager.ConnectRemote(remoteEP, this.connectPassword, TCP_Connect_Manager.enConnectActions.ESTABLISH_EXCLUSIVE_CONNECTION, new TCP_Connect_Manager.RemoteConnectionDelegate(this.ConnectionResult_Callback), socket1);
+                            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                            manager.ConnectRemote(remoteEP, this.connectPassword, TCP_Connect_Manager.enConnectActions.ESTABLISH_EXCLUSIVE_CONNECTION, new TCP_Connect_Manager.RemoteConnectionDelegate(this.ConnectionResult_Callback), socket);
                         }
                         catch (SocketException)
                         {
@@ -184,8 +184,8 @@ namespace powcli
                     case enConnectSteps.DATA_COMPLETE:
                         if (!Program.suppressProgressReport)
                         {
-                            Console.WriteLine(string.Format("Remote site '{0}' is connected ({1})", ((SiteData)this.tcpSites.site(this.currSiteKey)).systemInfo.systemName, this.tcpSites.site(this.currSiteKey).remoteEP));
-                            Console.WriteLine(string.Format("Controller type: {0}", ((SiteData)this.tcpSites.site(this.currSiteKey)).systemInfo.PCSname));
+                            Console.WriteLine(string.Format("Remote site '{0}' is connected ({1})", this.tcpSites.site(this.currSiteKey).systemInfo.systemName, this.tcpSites.site(this.currSiteKey).remoteEP));
+                            Console.WriteLine(string.Format("Controller type: {0}", this.tcpSites.site(this.currSiteKey).systemInfo.PCSname));
                         }
                         this.operationInProgress = false;
                         this.currentOperation = enCurrentOperation.NONE;
@@ -231,7 +231,7 @@ namespace powcli
                                         case enResponseTypes.SYSTEM_INFORMATION:
                                         {
                                             PSS_SystemInformation data = (PSS_SystemInformation) responseState.responseData;
-                                            ((SiteData) this.tcpSites.site(this.currSiteKey)).systemInfo.RefreshSystemInfo(data);
+                                            this.tcpSites.site(this.currSiteKey).systemInfo.RefreshSystemInfo(data);
                                             if (!Program.suppressProgressReport)
                                             {
                                                 Console.WriteLine("\r\nCollecting remote site info data complete");
@@ -244,7 +244,7 @@ namespace powcli
                                             {
                                                 if (!Program.suppressProgressReport)
                                                 {
-                                                    string str = "Error 1: Connected " + ((SiteData) this.tcpSites.site(this.currSiteKey)).systemInfo.PCSname + " controller type is incompatible!";
+                                                    string str = "Error 1: Connected " + this.tcpSites.site(this.currSiteKey).systemInfo.PCSname + " controller type is incompatible!";
                                                     Console.WriteLine(str);
                                                     Console.Write("Finish exclusive connection ");
                                                 }
@@ -276,7 +276,7 @@ namespace powcli
                                     if (responseState.responseData != null)
                                     {
                                         DataArray_Response data = (DataArray_Response) responseState.responseData;
-                                        ((SiteData) this.tcpSites.site(this.currSiteKey)).configData.LoadDataBytes(data);
+                                        this.tcpSites.site(this.currSiteKey).configData.LoadDataBytes(data);
                                         if (data.startIndex < 15)
                                         {
                                             this.collectDataArrayStep = enCollectDataArraySteps.START_COLLECTING_NEXT_DATA_ARRAY;
@@ -476,7 +476,7 @@ namespace powcli
                         break;
 
                     case enCollectDataArraySteps.START_COLLECTING_NEXT_DATA_ARRAY:
-                        loadData = (byte) (loadData + 1);
+                        loadData++;
                         Program.generalStatus = Program.enGeneralStatus.COLLECTING_DATA;
                         this.collectDataArrayStep = enCollectDataArraySteps.COLLECTING_DATA_ARRAY;
                         this.tcpSendReceiveManager.GetDataArray(this.currSiteKey, this.tcpSites.GetAddress(this.currSiteKey), loadData, new TCP_SendReceive_Manager.DataCollectionDelegate(this.DataCollectionResult_Callback));
@@ -497,7 +497,7 @@ namespace powcli
             return false;
         }
 
-        internal bool MakeAndSavePcgFile(string fileName, string[] fn)
+        internal bool MakeAndSavePcgFile(string fileName, string[] appName)
         {
             StringBuilder sb = new StringBuilder();
             this.currentOperation = enCurrentOperation.MAKE_AND_SAVE_PCG_FILE;
@@ -509,13 +509,13 @@ namespace powcli
             sb.AppendLine("Powcom PCS Config file");
             sb.AppendLine("Configinfo");
             sb.AppendLine("FromConfig" + '\t' + "0");
-            sb.Append(MyFunctions.MakeConfigDataString(((SiteData) this.tcpSites.site(this.currSiteKey)).configData));
+            sb.Append(MyFunctions.MakeConfigDataString(this.tcpSites.site(this.currSiteKey).configData));
             sb.AppendLine();
             sb.AppendLine(string.Format("Config data obtained from remote site: {0}", this.tcpSites.site(this.currSiteKey).remoteEP));
-            sb.AppendLine(string.Format("Remote site name: {0}", ((SiteData) this.tcpSites.site(this.currSiteKey)).systemInfo.systemName));
-            sb.AppendLine(string.Format("Controller type: {0}", ((SiteData) this.tcpSites.site(this.currSiteKey)).systemInfo.PCSname));
-            sb.AppendLine(string.Format("Serial number: {0}", ((SiteData) this.tcpSites.site(this.currSiteKey)).configData.longLimits[4].ToString()));
-            sb.AppendLine(string.Format("Pcg file created by tool {0} [{1}]", fn[0], fn[1].Trim()));
+            sb.AppendLine(string.Format("Remote site name: {0}", this.tcpSites.site(this.currSiteKey).systemInfo.systemName));
+            sb.AppendLine(string.Format("Controller type: {0}", this.tcpSites.site(this.currSiteKey).systemInfo.PCSname));
+            sb.AppendLine(string.Format("Serial number: {0}", this.tcpSites.site(this.currSiteKey).configData.longLimits[ConfigData.LL_SERIAL_NUMBER].ToString()));
+            sb.AppendLine(string.Format("Pcg file created by tool {0} [{1}]", appName[0], appName[1].Trim()));
             sb.AppendLine(string.Format("Date: {0}", this.libTimer.dateTime.myDate));
             sb.AppendLine(string.Format("Time: {0}", this.libTimer.dateTime.myTime));
             byte[] bytes = Encoding.ASCII.GetBytes(sb.ToString());
@@ -559,7 +559,7 @@ namespace powcli
         internal bool ParseRefPcgFile(string fileName)
         {
             List<string> list = new List<string>();
-            ConfigData newConfigData = ((SiteData) this.tcpSites.site(this.currSiteKey)).newConfigData;
+            ConfigData newConfigData = this.tcpSites.site(this.currSiteKey).newConfigData;
             this.currentOperation = enCurrentOperation.PARSE_REF_PCG_FILE;
             if (!Program.suppressProgressReport)
             {
@@ -575,11 +575,11 @@ namespace powcli
                         list.Add(reader.ReadLine());
                     }
                 }
-                string str2 = string.Empty;
+                string errorText = string.Empty;
                 int index = 0;
                 if (!list[index].Contains("Powcom PCS Config file"))
                 {
-                    str2 = "Incorrect format.";
+                    errorText = "Incorrect format.";
                 }
                 else
                 {
@@ -594,38 +594,38 @@ namespace powcli
                             {
                                 case enParseRefPcgFileSteps.PARSE_LIMITS:
                                     index = list.IndexOf("Limits") + 1;
-                                    if ((index + 0x100) >= list.Count)
+                                    if ((index + 256) >= list.Count)
                                     {
-                                        str2 = "Invalid 'Limits' data group.";
+                                        errorText = "Invalid 'Limits' data group.";
                                         this.operationInProgress = false;
                                         break;
                                     }
-                                    bool flag = true;
-                                    for (int num3 = 0; num3 < 0x100; num3++)
+                                    bool limitsValid = true;
+                                    for (int i = 0; i < 256; i++)
                                     {
                                         try
                                         {
-                                            string[] strArray = list[index + num3].Split(new char[] { Convert.ToChar('\t') });
-                                            short key = short.Parse(strArray[0]);
-                                            short num5 = short.Parse(strArray[1]);
-                                            if (key != num3)
+                                            string[] fields = list[index + i].Split('\t');
+                                            short key = short.Parse(fields[0]);
+                                            short value = short.Parse(fields[1]);
+                                            if (key != i)
                                             {
-                                                flag = false;
-                                                str2 = string.Format("Invalid data (index {0}) in 'Limits' data group.", num3);
+                                                limitsValid = false;
+                                                errorText = string.Format("Invalid data (index {0}) in 'Limits' data group.", i);
                                                 this.operationInProgress = false;
                                                 break;
                                             }
-                                            newConfigData.limits[num3] = num5;
+                                            newConfigData.limits[i] = value;
                                         }
                                         catch (Exception)
                                         {
-                                            flag = false;
-                                            str2 = string.Format("Invalid data (index {0}) in 'Limits' data group.", num3);
+                                            limitsValid = false;
+                                            errorText = string.Format("Invalid data (index {0}) in 'Limits' data group.", i);
                                             this.operationInProgress = false;
                                             break;
                                         }
                                     }
-                                    if (flag)
+                                    if (limitsValid)
                                     {
                                         this.parseRefPcgFileStep = enParseRefPcgFileSteps.PARSE_FLAGS;
                                     }
@@ -633,38 +633,38 @@ namespace powcli
 
                                 case enParseRefPcgFileSteps.PARSE_FLAGS:
                                     index = list.IndexOf("Flags") + 1;
-                                    if ((index + 0x200) >= list.Count)
+                                    if ((index + 512) >= list.Count)
                                     {
-                                        str2 = "Invalid 'Flags' data group.";
+                                        errorText = "Invalid 'Flags' data group.";
                                         this.operationInProgress = false;
                                         break;
                                     }
-                                    bool flag2 = true;
-                                    for (int num7 = 0; num7 < 0x200; num7++)
+                                    bool flagsValid = true;
+                                    for (int i = 0; i < 512; i++)
                                     {
                                         try
                                         {
-                                            string[] strArray2 = list[index + num7].Split(new char[] { Convert.ToChar('\t') });
-                                            short num9 = short.Parse(strArray2[0]);
-                                            byte num8 = byte.Parse(strArray2[1]);
-                                            if (num9 != num7)
+                                            string[] fields = list[index + i].Split('\t');
+                                            short key = short.Parse(fields[0]);
+                                            byte value = byte.Parse(fields[1]);
+                                            if (key != i)
                                             {
-                                                flag2 = false;
-                                                str2 = string.Format("Invalid data (index {0}) in 'Flags' data group.", num7);
+                                                flagsValid = false;
+                                                errorText = string.Format("Invalid data (index {0}) in 'Flags' data group.", i);
                                                 this.operationInProgress = false;
                                                 break;
                                             }
-                                            newConfigData.flags[num7] = num8;
+                                            newConfigData.flags[i] = value;
                                         }
                                         catch (Exception)
                                         {
-                                            flag2 = false;
-                                            str2 = string.Format("Invalid data (index {0}) in 'Flags' data group.", num7);
+                                            flagsValid = false;
+                                            errorText = string.Format("Invalid data (index {0}) in 'Flags' data group.", i);
                                             this.operationInProgress = false;
                                             break;
                                         }
                                     }
-                                    if (flag2)
+                                    if (flagsValid)
                                     {
                                         this.parseRefPcgFileStep = enParseRefPcgFileSteps.PARSE_LONG_LIMITS;
                                     }
@@ -672,40 +672,38 @@ namespace powcli
 
                                 case enParseRefPcgFileSteps.PARSE_LONG_LIMITS:
                                     index = list.IndexOf("LongLimits") + 1;
-                                    if ((index + 0x40) >= list.Count)
+                                    if ((index + 64) >= list.Count)
                                     {
-                                        str2 = "Invalid 'LongLimits' data group.";
+                                        errorText = "Invalid 'LongLimits' data group.";
                                         this.operationInProgress = false;
                                         break;
                                     }
-                                    bool flag3 = true;
-                                    int[] numArray = new int[0x40];
-                                    for (int num11 = 0; num11 < 0x40; num11++)
+                                    bool longLimitsValid = true;
+                                    for (int i = 0; i < 64; i++)
                                     {
                                         try
                                         {
-                                            string[] strArray3 = list[index + num11].Split(new char[] { Convert.ToChar('\t') });
-                                            short num13 = short.Parse(strArray3[0]);
-                                            int num12 = int.Parse(strArray3[1]);
-                                            if (num13 != num11)
+                                            string[] fields = list[index + i].Split('\t');
+                                            short key = short.Parse(fields[0]);
+                                            int value = int.Parse(fields[1]);
+                                            if (key != i)
                                             {
-                                                flag3 = false;
-                                                str2 = string.Format("Invalid data (index {0}) in 'LongLimits' data group.", num11);
+                                                longLimitsValid = false;
+                                                errorText = string.Format("Invalid data (index {0}) in 'LongLimits' data group.", i);
                                                 this.operationInProgress = false;
                                                 break;
                                             }
-                                            newConfigData.longLimits[num11] = num12;
-                                            numArray[num11] = num12;
+                                            newConfigData.longLimits[i] = value;
                                         }
                                         catch (Exception)
                                         {
-                                            flag3 = false;
-                                            str2 = string.Format("Invalid data (index {0}) in 'LongLimits' data group.", num11);
+                                            longLimitsValid = false;
+                                            errorText = string.Format("Invalid data (index {0}) in 'LongLimits' data group.", i);
                                             this.operationInProgress = false;
                                             break;
                                         }
                                     }
-                                    if (flag3)
+                                    if (longLimitsValid)
                                     {
                                         this.parseRefPcgFileStep = enParseRefPcgFileSteps.PARSE_EXT_ALRM_TEXTS;
                                     }
@@ -713,38 +711,38 @@ namespace powcli
 
                                 case enParseRefPcgFileSteps.PARSE_EXT_ALRM_TEXTS:
                                     index = list.IndexOf("ExtAlarmTexts") + 1;
-                                    if ((index + 0x10) >= list.Count)
+                                    if ((index + 16) >= list.Count)
                                     {
-                                        str2 = "Invalid 'ExtAlarmTexts' data group.";
+                                        errorText = "Invalid 'ExtAlarmTexts' data group.";
                                         this.operationInProgress = false;
                                         break;
                                     }
-                                    bool flag4 = true;
-                                    for (int num15 = 0; num15 < 0x10; num15++)
+                                    bool extAlarmTextsValid = true;
+                                    for (int i = 0; i < 16; i++)
                                     {
                                         try
                                         {
-                                            string[] strArray4 = list[index + num15].Split(new char[] { Convert.ToChar('\t') });
-                                            short num17 = short.Parse(strArray4[0]);
-                                            string str4 = strArray4[1];
-                                            if (num17 != num15)
+                                            string[] fields = list[index + i].Split('\t');
+                                            short key = short.Parse(fields[0]);
+                                            string value = fields[1];
+                                            if (key != i)
                                             {
-                                                flag4 = false;
-                                                str2 = string.Format("Invalid data (index {0}) in 'ExtAlarmTexts' data group.", num15);
+                                                extAlarmTextsValid = false;
+                                                errorText = string.Format("Invalid data (index {0}) in 'ExtAlarmTexts' data group.", i);
                                                 this.operationInProgress = false;
                                                 break;
                                             }
-                                            newConfigData.externalAlarmTexts[num15] = str4;
+                                            newConfigData.externalAlarmTexts[i] = value;
                                         }
                                         catch (Exception)
                                         {
-                                            flag4 = false;
-                                            str2 = string.Format("Invalid data (index {0}) in 'ExtAlarmTexts' data group.", num15);
+                                            extAlarmTextsValid = false;
+                                            errorText = string.Format("Invalid data (index {0}) in 'ExtAlarmTexts' data group.", i);
                                             this.operationInProgress = false;
                                             break;
                                         }
                                     }
-                                    if (flag4)
+                                    if (extAlarmTextsValid)
                                     {
                                         this.parseRefPcgFileStep = enParseRefPcgFileSteps.PARSE_NODE_CONFIG;
                                     }
@@ -752,38 +750,38 @@ namespace powcli
 
                                 case enParseRefPcgFileSteps.PARSE_NODE_CONFIG:
                                     index = list.IndexOf("NodeConfig") + 1;
-                                    if ((index + 0x100) >= list.Count)
+                                    if ((index + 256) >= list.Count)
                                     {
-                                        str2 = "Invalid 'NodeConfig' data group.";
+                                        errorText = "Invalid 'NodeConfig' data group.";
                                         this.operationInProgress = false;
                                         break;
                                     }
-                                    bool flag5 = true;
-                                    for (int num19 = 0; num19 < 0x100; num19++)
+                                    bool nodeConfigValid = true;
+                                    for (int i = 0; i < 256; i++)
                                     {
                                         try
                                         {
-                                            string[] strArray5 = list[index + num19].Split(new char[] { Convert.ToChar('\t') });
-                                            short num21 = short.Parse(strArray5[0]);
-                                            byte num20 = byte.Parse(strArray5[1]);
-                                            if (num21 != num19)
+                                            string[] fields = list[index + i].Split('\t');
+                                            short key = short.Parse(fields[0]);
+                                            byte value = byte.Parse(fields[1]);
+                                            if (key != i)
                                             {
-                                                flag5 = false;
-                                                str2 = string.Format("Invalid data (index {0}) in 'NodeConfig' data group.", num19);
+                                                nodeConfigValid = false;
+                                                errorText = string.Format("Invalid data (index {0}) in 'NodeConfig' data group.", i);
                                                 this.operationInProgress = false;
                                                 break;
                                             }
-                                            newConfigData.nodeConfig[num19] = num20;
+                                            newConfigData.nodeConfig[i] = value;
                                         }
                                         catch (Exception)
                                         {
-                                            flag5 = false;
-                                            str2 = string.Format("Invalid data (index {0}) in 'NodeConfig' data group.", num19);
+                                            nodeConfigValid = false;
+                                            errorText = string.Format("Invalid data (index {0}) in 'NodeConfig' data group.", i);
                                             this.operationInProgress = false;
                                             break;
                                         }
                                     }
-                                    if (flag5)
+                                    if (nodeConfigValid)
                                     {
                                         this.parseRefPcgFileStep = enParseRefPcgFileSteps.PARSE_PROG_TEXTS;
                                     }
@@ -791,56 +789,56 @@ namespace powcli
 
                                 case enParseRefPcgFileSteps.PARSE_PROG_TEXTS:
                                     index = list.IndexOf("ProgTexts") + 1;
-                                    if ((index + 0x10) >= list.Count)
+                                    if ((index + 16) >= list.Count)
                                     {
-                                        str2 = "Invalid 'ProgTexts' data group.";
+                                        errorText = "Invalid 'ProgTexts' data group.";
                                         this.operationInProgress = false;
                                         break;
                                     }
-                                    bool flag6 = true;
-                                    for (int num23 = 0; num23 < 0x10; num23++)
+                                    bool progTextsValid = true;
+                                    for (int i = 0; i < 16; i++)
                                     {
                                         try
                                         {
-                                            string[] strArray6 = list[index + num23].Split(new char[] { Convert.ToChar('\t') });
-                                            short num25 = short.Parse(strArray6[0]);
-                                            string str5 = strArray6[1];
-                                            if (num25 != num23)
+                                            string[] fields = list[index + i].Split('\t');
+                                            short key = short.Parse(fields[0]);
+                                            string value = fields[1];
+                                            if (key != i)
                                             {
-                                                flag6 = false;
-                                                str2 = string.Format("Invalid data (index {0}) in 'ProgTexts' data group.", num23);
+                                                progTextsValid = false;
+                                                errorText = string.Format("Invalid data (index {0}) in 'ProgTexts' data group.", i);
                                                 this.operationInProgress = false;
                                                 break;
                                             }
-                                            newConfigData.programmableTexts[num23] = str5;
+                                            newConfigData.programmableTexts[i] = value;
                                         }
                                         catch (Exception)
                                         {
-                                            flag6 = false;
-                                            str2 = string.Format("Invalid data (index {0}) in 'ProgTexts' data group.", num23);
+                                            progTextsValid = false;
+                                            errorText = string.Format("Invalid data (index {0}) in 'ProgTexts' data group.", i);
                                             this.operationInProgress = false;
                                             break;
                                         }
                                     }
-                                    if (flag6)
+                                    if (progTextsValid)
                                     {
                                         this.parseRefPcgFileStep = enParseRefPcgFileSteps.PARSE_CONFIG_DATA_END;
                                     }
                                     break;
 
                                 case enParseRefPcgFileSteps.PARSE_CONFIG_DATA_END:
-                                    newConfigData.longLimits[4] = ((SiteData) this.tcpSites.site(this.currSiteKey)).configData.longLimits[4];
-                                    newConfigData.flags[6] = ((SiteData) this.tcpSites.site(this.currSiteKey)).configData.flags[6];
-                                    if (((SiteData) this.tcpSites.site(this.currSiteKey)).systemInfo.systemType != newConfigData.flags[0x128])
+                                    newConfigData.longLimits[ConfigData.LL_SERIAL_NUMBER] = this.tcpSites.site(this.currSiteKey).configData.longLimits[ConfigData.LL_SERIAL_NUMBER];
+                                    newConfigData.flags[ConfigData.F_NETWORK_ADR] = this.tcpSites.site(this.currSiteKey).configData.flags[ConfigData.F_NETWORK_ADR];
+                                    if (this.tcpSites.site(this.currSiteKey).systemInfo.systemType != newConfigData.flags[ConfigData.F_CONTR_TYPE])
                                     {
-                                        str2 = "Connected controller type does not match with controller type in config file!";
+                                        errorText = "Connected controller type does not match with controller type in config file!";
                                         this.operationInProgress = false;
                                     }
                                     else
                                     {
                                         if (!Program.suppressProgressReport)
                                         {
-                                            if (newConfigData.limits[0x21] != 0)
+                                            if (newConfigData.limits[ConfigData.L_USER_ID] != 0)
                                             {
                                                 Console.WriteLine("\r\nThis is a user made config!");
                                                 Console.WriteLine("Parse ref pcg file config data complete");
@@ -862,14 +860,14 @@ namespace powcli
                     }
                     else
                     {
-                        str2 = "Missing data group.";
+                        errorText = "Missing data group.";
                     }
                 }
                 if (!Program.suppressProgressReport)
                 {
-                    Console.WriteLine(string.Format("\r\nError 19: Invalid pcg file '{0}'. {1}", fileName, str2));
+                    Console.WriteLine(string.Format("\r\nError 19: Invalid pcg file '{0}'. {1}", fileName, errorText));
                 }
-                Program.errorlevel = 0x13;
+                Program.errorlevel = 19;
                 Program.generalStatus = Program.enGeneralStatus.UNDEFINED;
                 this.currentOperation = enCurrentOperation.NONE;
                 list.Clear();
@@ -881,7 +879,7 @@ namespace powcli
                     Console.WriteLine(string.Format("\r\nError 19: Invalid pcg file '{0}'", fileName));
                     Console.WriteLine(exception.Message);
                 }
-                Program.errorlevel = 0x13;
+                Program.errorlevel = 19;
                 Program.generalStatus = Program.enGeneralStatus.UNDEFINED;
                 this.currentOperation = enCurrentOperation.NONE;
                 return false;
@@ -891,7 +889,7 @@ namespace powcli
 
         internal bool TransmitConfigDataArray()
         {
-            ConfigData newConfigData = ((SiteData) this.tcpSites.site(this.currSiteKey)).newConfigData;
+            ConfigData newConfigData = this.tcpSites.site(this.currSiteKey).newConfigData;
             byte loadData = 0;
             this.currentOperation = enCurrentOperation.TRANSMIT_DATA_ARRAY;
             this.operationInProgress = true;
@@ -915,12 +913,12 @@ namespace powcli
                         break;
 
                     case enTransmitDataArraySteps.START_TRANSMIT_NEXT_DATA_ARRAY:
-                        loadData = (byte) (loadData + 1);
+                        loadData++;
                         {
-                            DataArray_Request request2 = new DataArray_Request(this.tcpSites.GetPassword(this.currSiteKey), loadData, newConfigData.GetDataBytes(loadData));
+                            DataArray_Request request = new DataArray_Request(this.tcpSites.GetPassword(this.currSiteKey), loadData, newConfigData.GetDataBytes(loadData));
                             Program.generalStatus = Program.enGeneralStatus.COLLECTING_DATA;
                             this.transmitDataArrayStep = enTransmitDataArraySteps.TRANSMITTING_DATA_ARRAY;
-                            this.tcpSendReceiveManager.TransmitDataArray(this.currSiteKey, this.tcpSites.GetAddress(this.currSiteKey), request2, new TCP_SendReceive_Manager.DataCollectionDelegate(this.DataCollectionResult_Callback));
+                            this.tcpSendReceiveManager.TransmitDataArray(this.currSiteKey, this.tcpSites.GetAddress(this.currSiteKey), request, new TCP_SendReceive_Manager.DataCollectionDelegate(this.DataCollectionResult_Callback));
                         }
                         break;
 
