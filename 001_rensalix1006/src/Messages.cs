@@ -16,8 +16,8 @@ namespace rensalix
 
         public ResponseMsg_18(byte[] msgBytes)
         {
-            byte[] tempBytes = new byte[7];
-            Buffer.BlockCopy(msgBytes, 0, tempBytes, 0, 7);
+            byte[] tempBytes = new byte[BYTES_NUMBER];
+            Buffer.BlockCopy(msgBytes, 0, tempBytes, 0, BYTES_NUMBER);
             Load(tempBytes);
 
             data = new DataArray_Response(msgBytes);
@@ -91,8 +91,8 @@ namespace rensalix
 
         public ResponseMsg_60(byte[] msgBytes)
         {
-            byte[] tempBytes = new byte[7];
-            Buffer.BlockCopy(msgBytes, 0, tempBytes, 0, 7);
+            byte[] tempBytes = new byte[BYTES_NUMBER];
+            Buffer.BlockCopy(msgBytes, 0, tempBytes, 0, BYTES_NUMBER);
             Load(tempBytes);
 
             data = new FileBlockFromSDcard_Response(msgBytes);
@@ -195,8 +195,8 @@ namespace rensalix
 
         public ResponseMsg_60_Old(byte[] msgBytes)
         {
-            byte[] tempBytes = new byte[7];
-            Buffer.BlockCopy(msgBytes, 0, tempBytes, 0, 7);
+            byte[] tempBytes = new byte[BYTES_NUMBER];
+            Buffer.BlockCopy(msgBytes, 0, tempBytes, 0, BYTES_NUMBER);
             Load(tempBytes);
 
             data = new FileBlockFromSDcard_Old_Response(msgBytes);

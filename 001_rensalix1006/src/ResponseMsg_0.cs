@@ -13,11 +13,11 @@ namespace rensalix
         public ResponseMsg_0(Byte[] msgBytes)
         {
 
-            Byte[] b0 = new Byte[7];
+            Byte[] headBytes = new Byte[BYTES_NUMBER];
 
-            System.Buffer.BlockCopy(msgBytes, 0, b0, 0, 7);
+            System.Buffer.BlockCopy(msgBytes, 0, headBytes, 0, BYTES_NUMBER);
 
-            this.Load(b0);
+            this.Load(headBytes);
 
             this.data = new SystemData(msgBytes);
 

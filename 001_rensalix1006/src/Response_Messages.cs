@@ -21,10 +21,10 @@ namespace rensalix
 
         public ResponseMsg_13(Byte[] msgBytes)
         {
-            Byte[] b0 = new Byte[7];
+            Byte[] headBytes = new Byte[BYTES_NUMBER];
 
-            System.Buffer.BlockCopy(msgBytes, 0, b0, 0, 7);
-            this.Load(b0);
+            System.Buffer.BlockCopy(msgBytes, 0, headBytes, 0, BYTES_NUMBER);
+            this.Load(headBytes);
 
             this.data = new PSS_SystemInformation(msgBytes);
 

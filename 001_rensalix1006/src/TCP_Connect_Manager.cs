@@ -63,7 +63,7 @@ namespace rensalix
 
             public ConnectingState(string password, enConnectActions connectAction, RemoteConnectionDelegate RemoteConnection_Callback)
             {
-                this.address = 255;
+                this.address = Msg_Head.PHANTOM_ADDRESS;
                 this.password = password;
                 this.connectAction = connectAction;
                 this.connectList = null;

@@ -1033,7 +1033,7 @@ namespace rensalix
                     short msgLength = IPAddress.NetworkToHostOrder(BitConverter.ToInt16(clientManagement.recMsgBytes, 1));        // Message length
                     if (msgLength >= 17)  // Checking length - minimum lenght 17
                     {
-                        byte[] responseMsgHead = new byte[7];
+                        byte[] responseMsgHead = new byte[Msg_Head.BYTES_NUMBER];
                         Buffer.BlockCopy(clientManagement.recMsgBytes, 10, responseMsgHead, 0, responseMsgHead.Length);
                         Boolean isP1HeadOk = ValidateMsgHead(responseMsgHead);
 
@@ -1295,7 +1295,7 @@ namespace rensalix
 
         private Boolean ValidateMsgHead(byte[] responseMsgHead)
         {
-            if (responseMsgHead[0] == 255)
+            if (responseMsgHead[0] == Msg_Head.START_BYTE)
             {
                 for (int i = 1; i < responseMsgHead.Length; i++)
                 {

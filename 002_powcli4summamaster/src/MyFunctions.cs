@@ -124,16 +124,16 @@ namespace powcli
       internal static string ParseFileName(string fileName)
       {
           string shortFileName        = string.Empty;
-          int    backslash            = 0;
+          int    lastSeparator            = 0;
           string fileDir              = string.Empty;
           string fileNameWithoutDir   = string.Empty;
 
           if (fileName.Contains(System.IO.Path.DirectorySeparatorChar)) // full path name
           {
               // check existence of directory
-              backslash = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
-              if (backslash > 0)        { fileDir = fileName.Substring(0, backslash); }
-              fileNameWithoutDir = fileName.Substring(backslash + 1);
+              lastSeparator = fileName.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
+              if (lastSeparator > 0)        { fileDir = fileName.Substring(0, lastSeparator); }
+              fileNameWithoutDir = fileName.Substring(lastSeparator + 1);
 
               if (fileNameWithoutDir.Contains(Convert.ToChar(".")))
               {
