@@ -92,6 +92,14 @@ namespace PowCom.Tests
                     byte[] noAlarms = new TCP_RequestMsg("SA", "0^").GetBytes();
                     Assert.Empty(new TCP_ResponseMsg_Complex(noAlarms).sendAlarmsInfoList);
                     Assert.Empty(new TCP_Response_SA(noAlarms).sendAlarmsInfoList);
+
+                    // a manager disposed right after its last reply lets its send worker end without a fault
+                    for (int round = 0; round < 300; round++)
+                    {
+                        TCP_IP_Port_Manager disposedManager = new TCP_IP_Port_Manager(1, libTimer);
+                        Assert.Equal(TCP_Connect_Manager.enConnectionResults.ESTABLISH_NORMAL_CONNECTION_COMPLETE, Connect(disposedManager, "1234", TCP_Connect_Manager.enConnectActions.ESTABLISH_NORMAL_CONNECTION)[0]);
+                        disposedManager.DisposeAll();
+                    }
                 }
             }
             finally

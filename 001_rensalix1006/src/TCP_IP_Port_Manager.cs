@@ -1493,15 +1493,19 @@ namespace rensalix
         {
             while (inputSendRequestIndexesList != null)
             {
-                if (inputSendRequestIndexesList.Count > 0)
-                {
-                    int requestsSent = 0;
-                    List<int> indexes = new List<int>();
-                    lock (inputSendRequestLock)
+                int requestsSent = 0;
+                List<int> indexes = new List<int>();
+                lock (inputSendRequestLock)
+                    if (inputSendRequestIndexesList != null)
                         indexes.AddRange(inputSendRequestIndexesList);
+                if (indexes.Count > 0)
+                {
                     foreach (int i in indexes)
                     {
-                        TCPinputSendRequest inSendRequest = inputSendRequestBuffer[i];
+                        TCPinputSendRequest inSendRequest = null;
+                        lock (inputSendRequestLock)
+                            if (inputSendRequestBuffer != null)
+                                inSendRequest = inputSendRequestBuffer[i];
                         if (inSendRequest != null)
                         {
                             string remoteKey = inSendRequest.remoteKey;
@@ -1532,6 +1536,8 @@ namespace rensalix
                                             // Remove the index from indexes list and free request buffer position
                                             lock (inputSendRequestLock)
                                             {
+                                                if (inputSendRequestIndexesList == null)
+                                                    continue;
                                                 inputSendRequestIndexesList.Remove(i);
                                                 inputSendRequestBuffer[i] = null;
                                             }
@@ -1544,6 +1550,8 @@ namespace rensalix
                                     // Remove the index from indexes list and free request buffer position
                                     lock (inputSendRequestLock)
                                     {
+                                        if (inputSendRequestIndexesList == null)
+                                            continue;
                                         inputSendRequestIndexesList.Remove(i);
                                         inputSendRequestBuffer[i] = null;
                                     }
@@ -1554,7 +1562,8 @@ namespace rensalix
                         {
                             // Remove the index from indexes list
                             lock (inputSendRequestLock)
-                                inputSendRequestIndexesList.Remove(i);
+                                if (inputSendRequestIndexesList != null)
+                                    inputSendRequestIndexesList.Remove(i);
                         }
                     }//foreach (int i in indexes)
                     indexes.Clear();
