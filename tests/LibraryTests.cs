@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -31,6 +32,8 @@ namespace PowCom.Tests
             DataArray_Response response = (DataArray_Response)ask(18, (byte)13);
             Assert.Equal(13, response.startIndex);
             Assert.Equal(data, response.data);
+
+            Assert.Null(ask(4, null));  // a function with no request message is answered at once, with no data
         }
 
         // Connects with TCP_Connect_Manager; answers the result of the connect action
@@ -92,6 +95,34 @@ namespace PowCom.Tests
                     byte[] noAlarms = new TCP_RequestMsg("SA", "0^").GetBytes();
                     Assert.Empty(new TCP_ResponseMsg_Complex(noAlarms).sendAlarmsInfoList);
                     Assert.Empty(new TCP_Response_SA(noAlarms).sendAlarmsInfoList);
+
+                    // a copy of a connect list, alarm list or error message keeps what it carries
+                    TCP_ResponseMsg_Complex connectListCopy = new TCP_ResponseMsg_Complex(new TCP_RequestMsg("CL", "1^\u0001\u0014Stand-in site^").GetBytes()).GetCopy();
+                    Assert.Equal(("Stand-in site", (byte)20, (byte)1), (connectListCopy.connectList.Single().systemName, connectListCopy.connectList.Single().systemType, connectListCopy.connectList.Single().address));
+                    TCP_ResponseMsg_Complex alarmsCopy = new TCP_ResponseMsg_Complex(new TCP_RequestMsg("SA", "2^\u0001\u0000ABCDE\u0007\u0008\u0009^\u0002\u0000abcdexyz^").GetBytes()).GetCopy();
+                    Assert.Equal(((byte)1, (byte)'E', (byte)9), (alarmsCopy.sendAlarmsInfoList[0].address, alarmsCopy.sendAlarmsInfoList[0].alarmData5, alarmsCopy.sendAlarmsInfoList[0].status3));
+                    Assert.Equal(((byte)2, (byte)'z'), (alarmsCopy.sendAlarmsInfoList[1].address, alarmsCopy.sendAlarmsInfoList[1].status3));
+                    TCP_Response_SA.s_TCP_SendAlarmsInfo hybridAlarm = new TCP_ResponseMsg_Complex(new TCP_RequestMsg("SA", "1^\u0003\u0000abcdefghijk^").GetBytes()).GetCopy().sendAlarmsInfoList.Single();
+                    Assert.Equal(((byte)3, (byte)'h', (byte)'k'), (hybridAlarm.address, hybridAlarm.alarmData8, hybridAlarm.status3));
+                    Assert.Equal("Exclusive connection is held", new TCP_ResponseMsg_Complex(new TCP_RequestMsg("ER", "Exclusive connection is held").GetBytes()).GetCopy().stringData);
+
+                    // a peer's head whose length is shorter than a head is passed over as damaged data
+                    TcpListener peer = new TcpListener(IPAddress.Loopback, 0);
+                    peer.Start();
+                    TCP_IP_Port_Manager peerManager = new TCP_IP_Port_Manager(1, libTimer);
+                    BlockingCollection<TCP_Connect_Manager.enConnectionResults> peerResults = new BlockingCollection<TCP_Connect_Manager.enConnectionResults>();
+                    new TCP_Connect_Manager(peerManager).ConnectRemote(peer.LocalEndpoint.ToString(), string.Empty, TCP_Connect_Manager.enConnectActions.GET_CONNECT_LIST,
+                        (result, key, connectList, errorReport) => peerResults.Add(result), new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp));
+                    using (Socket accepted = peer.AcceptSocket())
+                    {
+                        accepted.ReceiveTimeout = 20000;
+                        accepted.Send(new byte[] { 0xFE, 0, 0 }.Concat(Encoding.ASCII.GetBytes("ID00000")).Concat(new TCP_RequestMsg("ID", "Peer").GetBytes()).ToArray());
+                        accepted.Receive(new byte[10]);  // the CL request
+                        accepted.Send(new TCP_RequestMsg("CL", "1^\u0001\u0014Peer^").GetBytes());
+                        Assert.Equal(TCP_Connect_Manager.enConnectionResults.GET_CONNECT_LIST_COMPLETE, StandIn.Take(peerResults));
+                    }
+                    peerManager.DisposeAll();
+                    peer.Stop();
 
                     // a manager disposed right after its last reply lets its send worker end without a fault
                     for (int round = 0; round < 300; round++)
@@ -185,6 +216,13 @@ namespace PowCom.Tests
                     StandIn.Take(closed);  // the port is closed before its worker thread is let go
                     comPortManager.DisposeAll();
                 }
+
+                // a manager disposed with its port open lets the port go
+                COM_Port_Manager openManager = new COM_Port_Manager();
+                openManager.SetCOMport(pty.LibraryEnd, "38400", "8", "None", "One", 1000);
+                Assert.True(openManager.OpenCOMport());
+                openManager.DisposeAll();
+                Assert.DoesNotContain(new FileInfo(pty.LibraryEnd).LinkTarget, Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget));
             }
         }
 

@@ -23,7 +23,10 @@ namespace PowCom.Tests
                 currentReference = 300, overvoltageShutdownLimit = 5900, nominalCurrent = 50, temperature = -5,
                 measAverageCurrent = 110, statusByte2 = 7, ACinputVoltage = 2300
             };
-            byte[] bytes4 = new ResponseModuleMsg_4(3, current).GetBytes();
+            ResponseModuleMsg_4 response4 = new ResponseModuleMsg_4(3, current);
+            byte lengthBeforeSerializing = response4.numberOfBytes;
+            byte[] bytes4 = response4.GetBytes();
+            Assert.Equal(bytes4.Length, lengthBeforeSerializing);
             CheckFrame(bytes4, 4);
             ResponseModuleMsg_4 msg4 = new ResponseModuleMsg_4(bytes4);
             Assert.Equal(3, msg4.senderID);

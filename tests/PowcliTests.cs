@@ -44,6 +44,14 @@ namespace PowCom.Tests
         }
 
         [Fact]
+        public void UnexpectedExceptionBeforeConnectingIsReportedOnce()
+        {
+            var (errorLevel, output) = StandIn.Powcli("/password=1234");  // a lone option that no check takes
+            Assert.Equal(101, errorLevel);
+            Assert.Single(output.Split('\n'), line => line.StartsWith("Error 101"));
+        }
+
+        [Fact]
         public void GetpcgWritesTheControllersConfiguration()
         {
             using (new StandIn("--name", "North site"))

@@ -43,6 +43,7 @@ namespace rensalix
         private COMinputSendRequest[] inputSendRequestBuffer;
         private List<int> inputSendRequestIndexesList;
         private readonly object inputSendRequestLock = new object();
+        private readonly object recBuffLock = new object();  // the receive buffer is shared by the data handler and the receive timer
         private bool disconnectRequest;
         public delegate void DisconnectEventDelegate(COM_Globals.enDisconnectResponseEvent responseEvent);
 
@@ -157,6 +158,7 @@ namespace rensalix
             this._tmrResponseTimeout.Dispose();
             this._tmrReceveTimeout.Stop();
             this._tmrReceveTimeout.Dispose();
+            this.CloseCOMport();
             lock (inputSendRequestLock)
             {
                 if (inputSendRequestIndexesList.Count > 0)
@@ -284,7 +286,7 @@ namespace rensalix
                     this.OnDisplayException(MODULE_NAME, e);
                 return;
             }
-            if (sendRequest.status == 1)
+            if (sendRequest?.status == 1)
             {
                 this._tmrResponseTimeout.Interval = _iResponseDelay;
                 this._tmrResponseTimeout.Start();
@@ -371,11 +373,14 @@ namespace rensalix
         }
         private void ReceveTimeout_Elapsed(object sender, ElapsedEventArgs e)
         {
-            this._tmrReceveTimeout.Stop();
-            byte[] debData = this.recBuff.memStream.ToArray();
+            lock (recBuffLock)
+            {
+                this._tmrReceveTimeout.Stop();
+                byte[] debData = this.recBuff.memStream.ToArray();
 
-            this.ms_redundantData.Write(debData, 0, debData.Length);
-            this.recBuff = new s_ReceivingBuffer(enRecBuffStatus.NUMB_OF_BYTES_WAITING);
+                this.ms_redundantData.Write(debData, 0, debData.Length);
+                this.recBuff = new s_ReceivingBuffer(enRecBuffStatus.STARTBYTE_WAITING);
+            }
         }
         private bool CheckForStartByte(byte recByte)
         {
@@ -400,6 +405,7 @@ namespace rensalix
         {
             int receivedBytesCount = 0;
 
+            lock (recBuffLock)
             try
             {
                 if (IsCOMportOpen())
@@ -649,7 +655,7 @@ namespace rensalix
 
                                                     this.recBuff = new s_ReceivingBuffer(enRecBuffStatus.STARTBYTE_WAITING);
 
-                                                    return;
+                                                    break;
                                                 }
                                                 else  //-----CRC error------//
                                                 {
@@ -852,11 +858,12 @@ namespace rensalix
                             if (this.OnCOMportClosed != null)
                                 this.OnCOMportClosed();
                         }
-                        else if (this.inputSendRequestIndexesList.Count > 0)
+                        else if (this.inputSendRequestIndexesList?.Count > 0)
                         {
                             COMinputSendRequest command;
                             lock (inputSendRequestLock)
                             {
+                                if (this.inputSendRequestIndexesList == null) continue;  // let go by DisposeAll
                                 command = this.inputSendRequestBuffer[this.inputSendRequestIndexesList[0]];
                                 this.inputSendRequestBuffer[this.inputSendRequestIndexesList[0]] = null;
                                 this.inputSendRequestIndexesList.RemoveAt(0);

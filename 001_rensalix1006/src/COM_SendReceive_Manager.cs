@@ -227,6 +227,8 @@ namespace rensalix
                         DataCollection_Callback
                     )
                 );
+            } else {  // no message for this function: the caller is told at once
+                Response_Callback (COM_Globals.enResponseEvent.EXCEPTION_DETECTED, null, string.Empty, new RequestState (function, loadData, DataCollection_Callback));
             }
         }
 

@@ -1046,8 +1046,8 @@ namespace rensalix
             if (client.Connected)
             {
                 client.Shutdown(SocketShutdown.Both);
-                client.Close();
             }
+            client.Close();
             client = null;
 
             //Packet (incoming data)

@@ -638,7 +638,7 @@ namespace rensalix
             {
                 case TCP_ResponseMsg.MSG_ID_IDENTIFY:
                 case TCP_ResponseMsg.MSG_ID_CONNECT:
-                case TCP_ResponseMsg.MSG_ID_INTERNAL:
+                default:
                     if (stringData != null)
                     {
                         byte[] tempBytes = ASCIIEncoding.ASCII.GetBytes(stringData);
@@ -648,10 +648,48 @@ namespace rensalix
                     break;
 
                 case TCP_ResponseMsg.MSG_ID_SENDANDWAIT:
+                case TCP_ResponseMsg.MSG_ID_INTERNAL:
                     if (bytesData != null)
                     {
                         Buffer.BlockCopy(bytesData, 0, messageBytes, nextPlace, bytesData[1]);
                         nextPlace += bytesData[1];
+                    }
+                    break;
+
+                case TCP_ResponseMsg.MSG_ID_CONNECTLIST:
+                    if (connectList != null)
+                    {// the count, then address, system type and name of each connection, each part after a separator
+                        messageBytes[nextPlace++] = (byte)('0' + connectList.Count);
+                        messageBytes[nextPlace++] = (byte)TCP_Response_CL.TCP_CONNECT_LIST_SEPARATOR[0];
+                        foreach (TCP_Response_CL.s_TCP_ConnectInfo connectInfo in connectList)
+                        {
+                            messageBytes[nextPlace++] = connectInfo.address;
+                            messageBytes[nextPlace++] = connectInfo.systemType;
+                            nextPlace += ASCIIEncoding.ASCII.GetBytes(connectInfo.systemName, 0, connectInfo.systemName.Length, messageBytes, nextPlace);
+                            messageBytes[nextPlace++] = (byte)TCP_Response_CL.TCP_CONNECT_LIST_SEPARATOR[0];
+                        }
+                    }
+                    break;
+
+                case TCP_ResponseMsg.MSG_ID_SENDALARMS:
+                    if (sendAlarmsInfoList != null)
+                    {// the count, then each alarm record (a normal one has no alarm data 6..8), each part after a separator
+                        messageBytes[nextPlace++] = (byte)('0' + sendAlarmsInfoList.Count);
+                        messageBytes[nextPlace++] = (byte)TCP_Response_SA.TCP_ALARM_LIST_SEPARATOR[0];
+                        foreach (TCP_Response_SA.s_TCP_SendAlarmsInfo alarm in sendAlarmsInfoList)
+                        {
+                            byte[] record = { alarm.address, alarm.reserved, alarm.alarmData1, alarm.alarmData2, alarm.alarmData3, alarm.alarmData4, alarm.alarmData5,
+                                              alarm.alarmData6, alarm.alarmData7, alarm.alarmData8, alarm.status1, alarm.status2, alarm.status3 };
+                            bool isNormal = (alarm.sendAlarmsType == TCP_Response_SA.enTCP_SendAlarms_Type.SA_NORMAL);
+                            Buffer.BlockCopy(record, 0, messageBytes, nextPlace, isNormal ? 7 : 13);
+                            nextPlace += isNormal ? 7 : 13;
+                            if (isNormal)
+                            {
+                                Buffer.BlockCopy(record, 10, messageBytes, nextPlace, 3);
+                                nextPlace += 3;
+                            }
+                            messageBytes[nextPlace++] = (byte)TCP_Response_SA.TCP_ALARM_LIST_SEPARATOR[0];
+                        }
                     }
                     break;
             }

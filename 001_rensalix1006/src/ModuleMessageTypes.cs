@@ -26,7 +26,7 @@ namespace rensalix
 			: base(senderID, 4)
         {
             this.data = new Setpoints_Current(setpoints_Current);
-			this.numberOfBytes = 7 + 1 + 1 + 4 + 4 + 4 + 4 + 1 + 1 + 4 + 1 + 4 + 1;	  // MessageHead(SOH &length checksum &source &destination &function) &
+			this.numberOfBytes = 7 + Setpoints_Current.dataLength + 1;	  // MessageHead(SOH &length checksum &source &destination &function) &
 																					  // data(Setpoints_Current - 19 bytes) + 1checksum
         }
 

@@ -99,6 +99,8 @@ namespace rensalix
             lock (connectingStatesLock)
             {
                 int freeStateIdx = -1;
+                if (this.allConnectingStatesList.TryGetValue(remoteKey, out int oldStateIdx))
+                    this.allConnectingStates[oldStateIdx] = null;  // the new state of this key replaces the old one
                 for (int idx = 0; idx < CONNECT_STATE_NUMBER_LIMIT; idx++)
                 {
                     if (allConnectingStates[idx] == null)

@@ -906,7 +906,7 @@ namespace rensalix
                                     case "0":
                                     case "1":
                                     case "2":
-                                        if (responseStatus != "0000")
+                                        if ((responseStatus != "0000") || (recMsgLength < minimalRecBytes))
                                         {
                                             recv--;
                                             dbgLen++;
@@ -1409,7 +1409,7 @@ namespace rensalix
         {
             TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
             clientManagement.remoteStatus = TCPclientManagement.enRemoteStatus.DISCONNECTED;
-            clientManagement.client.Shutdown(SocketShutdown.Both);
+            try { clientManagement.client.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
             clientManagement.client.Close();
             if (clientManagement.sendRequest != null)
             {
@@ -1429,7 +1429,7 @@ namespace rensalix
         private void FinishForException(int clientManagementIndex)
         {
             TCPclientManagement clientManagement = clientManagement_All[clientManagementIndex];
-            clientManagement.client.Shutdown(SocketShutdown.Both);
+            try { clientManagement.client.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
             clientManagement.client.Close();
             if (clientManagement.sendRequest != null)
             {

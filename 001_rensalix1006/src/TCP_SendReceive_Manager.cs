@@ -80,6 +80,8 @@ namespace rensalix
                 TCP_RequestMsg requestMsg = new TCP_RequestMsg("SW", messageBytes);
                 tcpIPportManager.SendReceive(remoteKey, requestMsg.GetBytes(), AsyncResponseCallback, new RequestState(requestMsg.messageID, function, loadData, DataCollection_Callback));
             }
+            else  // no message for this function: the caller is told at once
+                AsyncResponseCallback(new TCPasyncResult(TCP_Globals.enResponseEvents.EXCEPTION_DETECTED, null, 0, remoteKey, new RequestState("SW", function, loadData, DataCollection_Callback)));
         }
 
         private void SendSWmessage_Old(string remoteKey, byte address, byte function, object loadData, TCP_IP_Port_Manager.AsyncResponseCallbackDelegate AsyncResponseCallback, DataCollectionDelegate DataCollection_Callback)

@@ -70,6 +70,8 @@ namespace rensalix
             {
                 usbHidManager.SendReceive(requestBytes, Response_Callback, new RequestState(function, loadData, DataCollection_Callback));
             }
+            else  // no message for this function: the caller is told at once
+                Response_Callback(USB_Globals.enResponseEvent.EXCEPTION_DETECTED, null, new RequestState(function, loadData, DataCollection_Callback));
         }
         #endregion
 

@@ -246,11 +246,11 @@ namespace powcli
                 Console.WriteLine("Error 101: Unexpected exception detected!");
                 Console.WriteLine($"Exception: {ex.Message}");
                 //
-                tcpSites.DisposeAll();
+                tcpSites?.DisposeAll();
                 tcpSites = null;
                 //
-                myLibTimer.OnInterval1sExpired -= myLibTimer_OnInterval1sExpired;
-                myLibTimer.DisposeAll();
+                myLibTimer?.OnInterval1sExpired -= myLibTimer_OnInterval1sExpired;
+                myLibTimer?.DisposeAll();
                 myLibTimer = null;
                 errorlevel = 101;
                 retcode = errorlevel;

@@ -15,13 +15,13 @@ namespace libexample
 
         static int Main(string[] args)
         {
-            string password = args[2];
+            string password = (args.Length > 2) ? args[2] : null;
             string fileName = (args.Length > 3) ? args[3] : "LOG.TXT";
             byte address = 1;
             Func<byte, object, object> ask;  // sends function with its load data, returns the response data
             Action close;
 
-            switch (args[0])
+            switch ((args.Length > 2) ? args[0] : null)
             {
                 case "tcp":
                     LibTimer libTimer = new LibTimer();
